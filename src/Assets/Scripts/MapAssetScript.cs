@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class MapAssetScript : MonoBehaviour {
+	public UITexture MapBGTexture;
+	public StageSpotScript[] m_StageData;
+}

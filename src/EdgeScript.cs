@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class EdgeScript : MonoBehaviour
+{
+    public bool IsTarget;
+}
