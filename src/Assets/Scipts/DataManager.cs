@@ -1643,4 +1643,28 @@ public class DataManager
             }
         }
     }
+
+    public static void GoogleAnalyticTrackEvents(ref GoogleAnalyticsV3 ga, string category, string action, string label, long value)
+    {
+        if (ga == null)
+        {
+            ga = UnityEngine.Object.FindObjectOfType(typeof(GoogleAnalyticsV3)) as GoogleAnalyticsV3;
+        }
+        if (ga != null)
+        {
+            ga.LogEvent(category, action, label, value);
+        }
+    }
+
+    public static void GoogleAnalyticTrackScreens(ref GoogleAnalyticsV3 ga, string screen)
+    {
+        if (ga == null)
+        {
+            ga = UnityEngine.Object.FindObjectOfType(typeof(GoogleAnalyticsV3)) as GoogleAnalyticsV3;
+        }
+        if (ga != null)
+        {
+            ga.LogScreen(screen);
+        }
+    }
 }

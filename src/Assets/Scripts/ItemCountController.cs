@@ -77,7 +77,7 @@ public class ItemCountController : MonoBehaviour {
 			PopUpStoreScript script = GameObj.GetComponent<PopUpStoreScript>();
 			if(script != null)
 			{
-				script.SetInformation((idx==0?PopUpStoreScript.POPUPTYPE.POPUPTYPE_COINSTORE:PopUpStoreScript.POPUPTYPE.POPUPTYPE_DIAMONDSTORE), -1);
+				script.SetInformation((idx==0?PopUpStoreScript.POPUPTYPE.TYPE_STORE_COIN:PopUpStoreScript.POPUPTYPE.TYPE_STORE_DIAMOND), -1);
 			}
 		}
 	}

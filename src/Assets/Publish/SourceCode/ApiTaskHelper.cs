@@ -5,7 +5,7 @@ using LitJson;
 
 public class ApiTaskHelper {
 
-	static public readonly string THE_LOGIN_HOST = "http://login.game.example/";
+	static public readonly string THE_LOGIN_HOST = System.Environment.GetEnvironmentVariable("GAME_LOGIN_HOST") ?? "http://login.game.example/";
 	
 	static public readonly string ASSETS_NAME = "get_assets.php";
 	static public readonly string GUEST_LOGIN_NAME = "guest_login.php";

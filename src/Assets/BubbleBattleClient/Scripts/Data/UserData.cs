@@ -63,8 +63,8 @@ public class UserData
 	public UserData()
     {
 		m_bFirstLogin = false;
-		m_strAccount = PlayerPrefs.GetString("BBGAccount", string.Empty);
-		m_strPassword = PlayerPrefs.GetString("BBGPassword", string.Empty);
+		m_strAccount = PlayerPrefs.GetString("FENTATRAAccount", string.Empty);
+		m_strPassword = PlayerPrefs.GetString("FENTATRAPassword", string.Empty);
 		m_strLoginType = PlayerPrefs.GetString("LoginType", string.Empty);
     }
 }

@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// What the engine and the player set up before the game runs: a save folder, the server stand-in on a
+/// free loopback port with the login host pointed at it, and a fresh DataManager when a test needs one.
+/// </summary>
+public static class TestGame
+{
+	static GameServer m_Server;
+
+	public static GameServer Server
+	{
+		get
+		{
+			lock (typeof(TestGame))
+			{
+				if (m_Server == null)
+				{
+					Environment.SetEnvironmentVariable("GAME_SAVE_PATH", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+					m_Server = new GameServer();
+					m_Server.Start(0);
+					Environment.SetEnvironmentVariable("GAME_LOGIN_HOST", m_Server.Url);
+				}
+				return m_Server;
+			}
+		}
+	}
+
+	/// <summary>A new DataManager, as at the app's next start (saved PlayerPrefs stay).</summary>
+	public static DataManager NewDataManager()
+	{
+		GameServer server = Server;
+		typeof(DataManager).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		return DataManager.GetInstance();
+	}
+
+	/// <summary>Waits for a callback that the game's worker thread makes.</summary>
+	public static T Wait<T>(Action<Action<T>> start)
+	{
+		T result = default(T);
+		using (ManualResetEvent done = new ManualResetEvent(false))
+		{
+			start(value => { result = value; done.Set(); });
+			Assert.True(done.WaitOne(15000), "no callback");
+		}
+		return result;
+	}
+}
