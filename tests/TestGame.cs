@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -50,5 +51,50 @@ public static class TestGame
 			Assert.True(done.WaitOne(15000), "no callback");
 		}
 		return result;
+	}
+
+	/// <summary>The app started anew on the scene, as the player starts it; with a new save when asked.</summary>
+	public static DataManager StartScene(string scene, bool newSave)
+	{
+		EngineHost.Reset();
+		if (newSave)
+		{
+			PlayerPrefs.SetString("FENTATRAAccount", string.Empty);
+			PlayerPrefs.SetString("FENTATRAPassword", string.Empty);
+			PlayerPrefs.SetString("LoginType", string.Empty);
+			string assets = Application.persistentDataPath + "/AssetsData";
+			if (Directory.Exists(assets))
+			{
+				Directory.Delete(assets, true);
+			}
+		}
+		DataManager data = NewDataManager();
+		EngineHost.SceneLoader = Player.LoadScene;
+		Player.LoadScene(scene);
+		EngineHost.Frame();
+		return data;
+	}
+
+	/// <summary>Runs frames until the condition holds.</summary>
+	public static void RunUntil(Func<bool> condition, string what)
+	{
+		DateTime end = DateTime.Now.AddSeconds(15);
+		while (!condition())
+		{
+			Assert.True(DateTime.Now < end, "never: " + what);
+			EngineHost.Frame();
+			Thread.Sleep(2);
+		}
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	public static bool Shows(string name)
+	{
+		return GameObject.Find(name) != null;
+	}
+
+	public static string Text(string objectName, string labelPath)
+	{
+		return GameObject.Find(objectName).transform.FindChild(labelPath).GetComponent<UILabel>().text;
 	}
 }

@@ -1,0 +1,210 @@
+// The start: does the engine's part of running the game. Starts the server stand-in (unless GAME_LOGIN_HOST
+// is set), loads the first scene and runs frames in real time, reading commands on standard input, one a line:
+//   <object name> <method> [argument]   a tap: SendMessage to that active object, as its button would
+//   look                                the active objects, with each label's text and sprite or texture name
+//   wait <seconds>                      runs frames
+//   quit
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+
+public static class Player
+{
+	static readonly Queue<string> m_Commands = new Queue<string>();
+	static bool m_bInputClosed;
+
+	public static int Main(string[] args)
+	{
+		GameServer server = StartServer();
+		// the game's scripts, whose components the scenes and views name
+		System.Reflection.Assembly.Load("Game");
+		EngineHost.SceneLoader = LoadScene;
+		LoadScene("LoginScene");
+
+		Thread reader = new Thread(ReadInput);
+		reader.IsBackground = true;
+		reader.Start();
+
+		while (!EngineHost.QuitRequested)
+		{
+			string command = null;
+			lock (m_Commands)
+			{
+				if (m_Commands.Count > 0)
+				{
+					command = m_Commands.Dequeue();
+				}
+				else if (m_bInputClosed)
+				{
+					break;
+				}
+			}
+			if (command == null)
+			{
+				RunFrames(1);
+			}
+			else if (!Execute(command.Trim()))
+			{
+				break;
+			}
+		}
+
+		EngineHost.SendToAll("OnApplicationQuit", null);
+		if (server != null)
+		{
+			server.Stop();
+		}
+		return 0;
+	}
+
+	// The server stand-in on a free loopback port, the login host pointed at it.
+	public static GameServer StartServer()
+	{
+		if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_LOGIN_HOST")))
+		{
+			return null;
+		}
+		GameServer server = new GameServer();
+		server.Start(0);
+		Environment.SetEnvironmentVariable("GAME_LOGIN_HOST", server.Url);
+		return server;
+	}
+
+	// What the engine makes of a scene: the objects its scripts look up, from Scenes/<name>.json.
+	public static void LoadScene(string name)
+	{
+		Console.WriteLine("== " + name);
+		ViewLoader.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scenes", name + ".json"));
+	}
+
+	static void ReadInput()
+	{
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			lock (m_Commands)
+			{
+				m_Commands.Enqueue(line);
+			}
+		}
+		lock (m_Commands)
+		{
+			m_bInputClosed = true;
+		}
+	}
+
+	// Frames at the engine's fixed frame time, paced in real time so that the servers can answer.
+	public static void RunFrames(int count)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		for (int i = 1; i <= count && !EngineHost.QuitRequested; i++)
+		{
+			EngineHost.Frame();
+			int sleep = (int)(i * EngineHost.FrameTime * 1000f - clock.ElapsedMilliseconds);
+			if (sleep > 0)
+			{
+				Thread.Sleep(sleep);
+			}
+		}
+	}
+
+	// One command; false for quit.
+	public static bool Execute(string command)
+	{
+		string[] words = command.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0)
+		{
+			return true;
+		}
+		if (words[0] == "quit")
+		{
+			return false;
+		}
+		if (words[0] == "look")
+		{
+			Console.Write(Look());
+		}
+		else if (words[0] == "wait" && words.Length > 1)
+		{
+			RunFrames((int)Math.Ceiling(float.Parse(words[1], CultureInfo.InvariantCulture) / EngineHost.FrameTime));
+		}
+		else if (words.Length > 1)
+		{
+			Tap(words[0], words[1], words.Length > 2 ? words[2] : null);
+		}
+		else
+		{
+			Console.WriteLine("? " + command);
+		}
+		return true;
+	}
+
+	public static void Tap(string objectName, string method, string argument)
+	{
+		GameObject target = GameObject.Find(objectName);
+		if (target == null)
+		{
+			Console.WriteLine("no active object " + objectName);
+			return;
+		}
+		int number;
+		if (argument == null)
+		{
+			target.SendMessage(method);
+		}
+		else if (int.TryParse(argument, out number))
+		{
+			target.SendMessage(method, number);
+		}
+		else
+		{
+			target.SendMessage(method, argument);
+		}
+		RunFrames(1);
+	}
+
+	public static string Look()
+	{
+		StringBuilder text = new StringBuilder();
+		foreach (GameObject root in EngineHost.RootObjects())
+		{
+			Look(root.transform, 0, text);
+		}
+		return text.ToString();
+	}
+
+	static void Look(Transform transform, int depth, StringBuilder text)
+	{
+		GameObject obj = transform.gameObject;
+		if (!EngineHost.IsActive(obj))
+		{
+			return;
+		}
+		text.Append(new string(' ', depth * 2)).Append(obj.name);
+		UILabel label = obj.GetComponent<UILabel>();
+		if (label != null && label.enabled)
+		{
+			text.Append(" \"").Append(label.text).Append('"');
+		}
+		UISprite sprite = obj.GetComponent<UISprite>();
+		if (sprite != null && sprite.enabled && !string.IsNullOrEmpty(sprite.spriteName))
+		{
+			text.Append(" [").Append(sprite.spriteName).Append(']');
+		}
+		UITexture texture = obj.GetComponent<UITexture>();
+		if (texture != null && texture.enabled && texture.mainTexture != null)
+		{
+			text.Append(" [").Append(texture.mainTexture.name).Append(']');
+		}
+		text.AppendLine();
+		for (int i = 0; i < transform.childCount; i++)
+		{
+			Look(transform.GetChild(i), depth + 1, text);
+		}
+	}
+}
