@@ -3,6 +3,8 @@
 //   <object name> <method> [argument]   a tap: SendMessage to that active object, as its button would
 //   look                                the active objects, with each label's text and sprite or texture name
 //   wait <seconds>                      runs frames
+//   drag <object> <object> ...          Fire1 held with the mouse over each object in turn, then released
+//   pause / resume                      the app sent to the background / back (OnApplicationPause)
 //   quit
 using System;
 using System.Collections.Generic;
@@ -129,9 +131,18 @@ public static class Player
 		{
 			Console.Write(Look());
 		}
+		else if (words[0] == "pause" || words[0] == "resume")
+		{
+			EngineHost.SendToAll("OnApplicationPause", words[0] == "pause");
+			RunFrames(1);
+		}
 		else if (words[0] == "wait" && words.Length > 1)
 		{
 			RunFrames((int)Math.Ceiling(float.Parse(words[1], CultureInfo.InvariantCulture) / EngineHost.FrameTime));
+		}
+		else if (words[0] == "drag" && words.Length > 1)
+		{
+			Drag(command.Substring(4).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
 		}
 		else if (words.Length > 1)
 		{
@@ -165,6 +176,26 @@ public static class Player
 		{
 			target.SendMessage(method, argument);
 		}
+		RunFrames(1);
+	}
+
+	// Fire1 held with the mouse over each object in turn, a frame each (the stand-in camera's screen is the
+	// world), then released.
+	public static void Drag(params string[] objectNames)
+	{
+		foreach (string objectName in objectNames)
+		{
+			GameObject target = GameObject.Find(objectName);
+			if (target == null)
+			{
+				Console.WriteLine("no active object " + objectName);
+				continue;
+			}
+			Input.SetMousePosition(target.transform.position);
+			Input.SetButton("Fire1", true);
+			RunFrames(1);
+		}
+		Input.SetButton("Fire1", false);
 		RunFrames(1);
 	}
 

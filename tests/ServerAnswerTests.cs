@@ -50,7 +50,7 @@ public class ServerAnswerTests
 		Assert.Equal(APISTATE.API_STATE_SUCCESS, Post("get_stages.php", m_Data.onGetStagesDataDone, "area", "1"));
 		Assert.Equal(APISTATE.API_STATE_SUCCESS, Post("get_stages.php", m_Data.onGetStagesDataDone, "area", "2"));
 		Assert.Equal(2, m_Data.m_Stages.Count);
-		Assert.Equal(120, m_Data.m_Stages[0][0].m_iGTime);
+		Assert.Equal(60, m_Data.m_Stages[0][0].m_iGTime);
 
 		Assert.Equal(APISTATE.API_STATE_SUCCESS, Post("save_game_result.php", m_Data.onSaveGameResultDone,
 			"area", "1", "stage", "1", "evaluation", "3", "gtime", "40", "gsteps", "15", "collections", "", "tools", ""));

@@ -97,4 +97,28 @@ public static class TestGame
 	{
 		return GameObject.Find(objectName).transform.FindChild(labelPath).GetComponent<UILabel>().text;
 	}
+
+	/// <summary>
+	/// A new guest, not signed in to Facebook, logged in on LoginScene as the player does (the guest boxes,
+	/// the agreement, the day's award) and gone on to MenuScene, its map shown. setUp may change the
+	/// server's account before the map asks for it.
+	/// </summary>
+	public static DataManager LoginAsGuestToMenu(Action<GameServer.Account> setUp = null)
+	{
+		typeof(FB).GetProperty("IsLoggedIn").SetValue(null, false, null);
+		DataManager data = StartScene("LoginScene", true);
+		foreach (string[] tap in new[] { new[] { "LoginUI", "GameWorld", "GuestLogin" }, new[] { "PopUpBox", "PopUpBox", "RightButtonOnClick" },
+			new[] { "PopUpBox", "PopUpBox", "RightButtonOnClick" }, new[] { "BigPopUpBox", "BigPopUpBox", "RightButtonOnClick" },
+			new[] { "AdditiveLoginContent", "AdditiveLoginContent", "ConfirmOnClick" }, new[] { "Start", "GameWorld", "GoToMenuScene" } })
+		{
+			RunUntil(() => Shows(tap[0]), tap[0]);
+			Player.Tap(tap[1], tap[2], null);
+		}
+		if (setUp != null)
+		{
+			setUp(Server.FindAccount(data.m_strFENTATRAToken));
+		}
+		RunUntil(() => Shows("EnergyController") && !GameObject.Find("Loading").transform.FindChild("Panel").gameObject.activeSelf, "the map");
+		return data;
+	}
 }

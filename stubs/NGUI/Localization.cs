@@ -1,5 +1,6 @@
 // Stand-in for NGUI's Localization: reads src/Assets/Resources/Localization.txt (a CSV: KEY, then one
-// column per language name) and answers Get(key) in the current language, or the key itself.
+// column per language name) and answers Get(key) in the current language, or the key itself; UILocalize (a
+// label's text by key, set at Start and again on the OnLocalize message that a language change broadcasts).
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -69,5 +70,24 @@ public static class Localization
 		}
 		fields.Add(field.ToString().Replace("\\n", "\n"));
 		return fields.ToArray();
+	}
+}
+
+public class UILocalize : MonoBehaviour
+{
+	public string key;
+
+	void Start()
+	{
+		OnLocalize();
+	}
+
+	void OnLocalize()
+	{
+		UILabel label = GetComponent<UILabel>();
+		if (label != null && !string.IsNullOrEmpty(key))
+		{
+			label.text = Localization.Get(key);
+		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for spine-unity's SkeletonAnimation (a skeleton animation renderer): keeps and prints the
-// animation it is given.
+// animation it is given; Reset starts that animation over, as the renderer's Reset does.
 using UnityEngine;
 
 public class SkeletonAnimation : MonoBehaviour
@@ -23,6 +23,5 @@ public class SkeletonAnimation : MonoBehaviour
 
 	public void Reset()
 	{
-		m_strAnimationName = null;
 	}
 }

@@ -545,6 +545,11 @@ namespace UnityEngine
 			}
 			HashSet<KeyValuePair<Collider, Collider>> contacts = new HashSet<KeyValuePair<Collider, Collider>>();
 			List<KeyValuePair<Collider, Collider>> entered = new List<KeyValuePair<Collider, Collider>>();
+			bool[] withBody = new bool[colliders.Count];
+			for (int i = 0; i < colliders.Count; i++)
+			{
+				withBody[i] = colliders[i].GetComponentInParent<Rigidbody>() != null;
+			}
 			for (int i = 0; i < colliders.Count; i++)
 			{
 				for (int j = i + 1; j < colliders.Count; j++)
@@ -555,7 +560,7 @@ namespace UnityEngine
 					{
 						continue;
 					}
-					if (a.GetComponentInParent<Rigidbody>() == null && b.GetComponentInParent<Rigidbody>() == null)
+					if (!withBody[i] && !withBody[j])
 					{
 						continue;
 					}

@@ -93,21 +93,6 @@ namespace UnityEngine
 			}
 		}
 
-		// The loaded picture: a blank texture named by the URL (no image decoding), null until done or on an error.
-		public Texture texture
-		{
-			get
-			{
-				if (!m_IsDone || m_Error != null || m_Bytes == null)
-				{
-					return null;
-				}
-				Texture texture = new Texture();
-				texture.name = m_Url;
-				return texture;
-			}
-		}
-
 		public Dictionary<string, string> responseHeaders
 		{
 			get { return m_IsDone ? m_ResponseHeaders : new Dictionary<string, string>(); }

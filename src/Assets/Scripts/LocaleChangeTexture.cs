@@ -7,6 +7,11 @@ public class LocaleChangeTexture : MonoBehaviour
 {
 	public string key;
 
+	void Start()
+	{
+		OnLocalize();
+	}
+
 	public void OnLocalize()
 	{
 		UITexture texture = GetComponent<UITexture>();

@@ -1,14 +1,13 @@
 using UnityEngine;
-using System.Collections;
 
 /// <summary>
-/// 讀取Facebook好友的大頭照，放進同一物件上的UITexture
+/// 讀取Facebook好友的大頭照，放進同一物件上的UITexture (讀取失敗則留白)
 /// </summary>
 public class UrlImageLoader : MonoBehaviour
 {
 	public UITexture ImageTexture;
 
-	private string m_strUrl;
+	private string m_strQuery;
 
 	void Awake()
 	{
@@ -24,29 +23,28 @@ public class UrlImageLoader : MonoBehaviour
 		{
 			return;
 		}
-		m_strUrl = "https://graph.facebook.com/" + fbUserId + "/picture?width=" + w + "&height=" + h;
-		StartCoroutine(LoadImage(m_strUrl));
+		m_strQuery = "/" + fbUserId + "/picture?width=" + w + "&height=" + h;
+		string query = m_strQuery;
+		FB.API(query, Facebook.HttpMethod.GET, delegate(FBResult result) { OnImageLoaded(query, result); });
 	}
 
-	IEnumerator LoadImage(string url)
+	private void OnImageLoaded(string query, FBResult result)
 	{
-		WWW www = new WWW(url);
-		yield return www;
 		//只顯示最後一次要求的圖
-		if (!url.Equals(m_strUrl))
+		if (!query.Equals(m_strQuery))
 		{
-			yield break;
+			return;
 		}
-		if (string.IsNullOrEmpty(www.error))
+		if (result.Error == null && result.Texture != null)
 		{
 			if (ImageTexture != null)
 			{
-				ImageTexture.mainTexture = www.texture;
+				ImageTexture.mainTexture = result.Texture;
 			}
 		}
 		else if (DataManager.IsDebugMode)
 		{
-			print("ImageLoad error " + url + " " + www.error);
+			print("ImageLoad error " + query + " " + result.Error);
 		}
 	}
 }

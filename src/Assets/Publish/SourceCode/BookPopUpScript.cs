@@ -54,10 +54,6 @@ public class BookPopUpScript : ApiHandlerScene
 			m_iArea = 1;
 		}
 
-		if (BookObj != null)
-		{
-			BookObj.SetActive(false);
-		}
 		if (DispLabel != null)
 		{
 			DispLabel.text = string.Empty;
@@ -198,7 +194,7 @@ public class BookPopUpScript : ApiHandlerScene
 			GameObject obj = NGUITools.AddChild(ScrollViewGrid, BookObj);
 			if (obj != null)
 			{
-				obj.SetActive(true);
+				obj.name = BookObj.name + (i + 1);
 				BookObjScript script = obj.GetComponent<BookObjScript>();
 				if (script != null)
 				{
@@ -222,11 +218,11 @@ public class BookPopUpScript : ApiHandlerScene
 	}
 
 	/// <summary>
-	/// BookObjScript的領取按鈕
+	/// BookObjScript的領取按鈕 (收集未完成的不送出；已領取的由伺服器回答"已領取")
 	/// </summary>
 	public void CellGetButtonOnClick(int idx)
 	{
-		if (idx >= 0 && idx < m_StageData.Count && BookObjScript.PRESENT_STATE.PRESENT_GET.Equals(m_StageData[idx].m_eState))
+		if (idx >= 0 && idx < m_StageData.Count && !BookObjScript.PRESENT_STATE.PRESENT_CANT_GET.Equals(m_StageData[idx].m_eState))
 		{
 			doGetAward(idx);
 		}
