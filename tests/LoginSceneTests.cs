@@ -15,13 +15,13 @@ public class LoginSceneTests
 	{
 		TestGame.RunUntil(() => TestGame.Shows("LoginUI"), "login UI");
 		Tap("GameWorld", "GuestLogin");
-		Assert.Equal(Localization.Get("GuestLogin1"), TestGame.Text("PopUpBox", "Message"));
-		Tap("PopUpBox", "RightButtonOnClick");
-		TestGame.RunUntil(() => TestGame.Shows("PopUpBox"), "second guest box");
-		Assert.Equal(Localization.Get("GuestLogin2"), TestGame.Text("PopUpBox", "Message"));
-		Tap("PopUpBox", "RightButtonOnClick");
-		Tap("BigPopUpBox", "RightButtonOnClick");
-		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent"), "continue-days box");
+		Assert.Equal(Localization.Get("GuestLogin1"), TestGame.Text("PopUpBox(Clone)", "Message"));
+		Tap("PopUpBox(Clone)", "RightButtonOnClick");
+		TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "second guest box");
+		Assert.Equal(Localization.Get("GuestLogin2"), TestGame.Text("PopUpBox(Clone)", "Message"));
+		Tap("PopUpBox(Clone)", "RightButtonOnClick");
+		Tap("BigPopUpBox(Clone)", "RightButtonOnClick");
+		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent(Clone)"), "continue-days box");
 	}
 
 	[Fact]
@@ -42,8 +42,8 @@ public class LoginSceneTests
 		try
 		{
 			TestGame.StartScene("LoginScene", true);
-			TestGame.RunUntil(() => TestGame.Shows("PopUpBox"), "update box");
-			Assert.Equal(Localization.Get("NeedUpdateMsg"), TestGame.Text("PopUpBox", "Message"));
+			TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "update box");
+			Assert.Equal(Localization.Get("NeedUpdateMsg"), TestGame.Text("PopUpBox(Clone)", "Message"));
 			Assert.False(TestGame.Shows("LoginUI"));
 		}
 		finally
@@ -57,7 +57,7 @@ public class LoginSceneTests
 	{
 		DataManager data = TestGame.StartScene("LoginScene", true);
 		GuestLoginUntilTheAward();
-		Tap("AdditiveLoginContent", "ConfirmOnClick");
+		Tap("AdditiveLoginContent(Clone)", "ConfirmOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("Start"), "start button");
 
 		Assert.Equal(data.m_UserData.m_strAccount, PlayerPrefs.GetString("FENTATRAAccount"));
@@ -67,7 +67,7 @@ public class LoginSceneTests
 		Assert.Equal(5, data.m_ToolData.Count);
 		Assert.True(data.m_CollectionData.ContainsKey("CO001"));
 		Assert.True(data.m_TipStages.ContainsKey("State1-1"));
-		Assert.False(TestGame.Shows("AdditiveLoginContent"));
+		Assert.False(TestGame.Shows("AdditiveLoginContent(Clone)"));
 	}
 
 	[Fact]
@@ -76,12 +76,12 @@ public class LoginSceneTests
 		TestGame.StartScene("LoginScene", true);
 		TestGame.RunUntil(() => TestGame.Shows("LoginUI"), "login UI");
 		Tap("GameWorld", "GuestLogin");
-		Tap("PopUpBox", "LeftButtonOnClick");
-		TestGame.RunUntil(() => TestGame.Shows("BigPopUpBox"), "service agreement");
+		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.RunUntil(() => TestGame.Shows("BigPopUpBox(Clone)"), "service agreement");
 		Assert.True(FB.IsLoggedIn);
 		Assert.False(TestGame.Shows("LoginUI"));
-		Tap("BigPopUpBox", "LeftButtonOnClick");
-		TestGame.RunUntil(() => !TestGame.Shows("BigPopUpBox"), "agreement closed");
+		Tap("BigPopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.RunUntil(() => !TestGame.Shows("BigPopUpBox(Clone)"), "agreement closed");
 		Assert.True(TestGame.Shows("LoginUI"));
 		Assert.Equal(string.Empty, PlayerPrefs.GetString("FENTATRAAccount"));
 	}
@@ -98,7 +98,7 @@ public class LoginSceneTests
 		Assert.Equal(account, data.m_UserData.m_strAccount);
 		Assert.False(string.IsNullOrEmpty(data.m_strFENTATRAToken));
 		Assert.False(TestGame.Shows("LoginUI"));
-		Assert.False(TestGame.Shows("AdditiveLoginContent"));
+		Assert.False(TestGame.Shows("AdditiveLoginContent(Clone)"));
 	}
 
 	[Fact]
@@ -107,8 +107,8 @@ public class LoginSceneTests
 		DataManager data = TestGame.StartScene("LoginScene", true);
 		TestGame.RunUntil(() => TestGame.Shows("LoginUI"), "login UI");
 		Tap("GameWorld", "FBButtonLogin");
-		Tap("BigPopUpBox", "RightButtonOnClick");
-		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent") || TestGame.Shows("Start"), "logged in");
+		Tap("BigPopUpBox(Clone)", "RightButtonOnClick");
+		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent(Clone)") || TestGame.Shows("Start"), "logged in");
 		Assert.Equal("FB", PlayerPrefs.GetString("LoginType"));
 		Assert.Equal(FB.UserId, data.m_UserData.m_strFBUserId);
 		Assert.Equal(data.m_UserData.m_strAccount, PlayerPrefs.GetString("FENTATRAAccount"));
@@ -122,18 +122,18 @@ public class LoginSceneTests
 		TestGame.Server.StartNewDay();
 
 		DataManager data = TestGame.StartScene("LoginScene", false);
-		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent"), "continue-days box");
+		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent(Clone)"), "continue-days box");
 		Assert.Equal(2, data.m_iContinueLoginDays);
-		AdditiveLoginContentScript box = GameObject.Find("AdditiveLoginContent").GetComponent<AdditiveLoginContentScript>();
+		AdditiveLoginContentScript box = GameObject.Find("AdditiveLoginContent(Clone)").GetComponent<AdditiveLoginContentScript>();
 		Assert.Equal(7, box.AwardScript.Length);
 		Assert.True(box.AwardScript[0].FinishLayer.activeSelf);
 		Assert.False(box.AwardScript[1].FinishLayer.activeSelf);
 		Assert.Equal(box.AwardScript[1].GetObjectPosition(), box.Shine.transform.position);
 		Assert.Equal("day_2", box.AwardScript[1].DaySprite.spriteName);
 
-		Tap("AdditiveLoginContent", "ConfirmOnClick");
+		Tap("AdditiveLoginContent(Clone)", "ConfirmOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("Start"), "start button");
-		Assert.False(TestGame.Shows("AdditiveLoginContent"));
+		Assert.False(TestGame.Shows("AdditiveLoginContent(Clone)"));
 	}
 
 	[Fact]
@@ -157,18 +157,18 @@ public class LoginSceneTests
 		try
 		{
 			TestGame.StartScene("LoginScene", true);
-			TestGame.RunUntil(() => TestGame.Shows("PopUpBox"), "retry box");
-			Assert.Equal(Localization.Get("NetworkConnectFailedMsg"), TestGame.Text("PopUpBox", "Message"));
+			TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "retry box");
+			Assert.Equal(Localization.Get("NetworkConnectFailedMsg"), TestGame.Text("PopUpBox(Clone)", "Message"));
 		}
 		finally
 		{
 			TestGame.Server.Start(port);
 		}
 		TestGame.Server.FailNext("get_assets.php");
-		Tap("PopUpBox", "LeftButtonOnClick");
-		TestGame.RunUntil(() => TestGame.Shows("PopUpBox"), "retry box");
-		Assert.Equal(Localization.Get("UnknownErrorMsg"), TestGame.Text("PopUpBox", "Message"));
-		Tap("PopUpBox", "LeftButtonOnClick");
+		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "retry box");
+		Assert.Equal(Localization.Get("UnknownErrorMsg"), TestGame.Text("PopUpBox(Clone)", "Message"));
+		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("LoginUI"), "login UI");
 	}
 }

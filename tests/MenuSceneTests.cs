@@ -48,35 +48,35 @@ public class MenuSceneTests
 		Assert.Equal(account.Coins.ToString("000000"), Count("CoinController"));
 		Assert.Equal(account.Diamonds.ToString("000000"), Count("DiamondController"));
 
-		Assert.Equal("map_point_blue", Sprite("MapBG1/Spot1/Point"));
-		Assert.Equal(new[] { "map_star", "map_star", "map_star" }, new[] { Sprite("MapBG1/Spot1/Star1"), Sprite("MapBG1/Spot1/Star2"), Sprite("MapBG1/Spot1/Star3") });
-		Assert.Equal(new[] { "map_star", "map_star_no", "map_star_no" }, new[] { Sprite("MapBG1/Spot2/Star1"), Sprite("MapBG1/Spot2/Star2"), Sprite("MapBG1/Spot2/Star3") });
-		Assert.Equal("map_point_green", Sprite("MapBG1/Spot3/Point"));
-		Assert.Equal("Omi", GameObject.FindGameObjectWithTag("Player").name);
+		Assert.Equal("map_point_blue", Sprite("MapBG1(Clone)/Spot1/Point"));
+		Assert.Equal(new[] { "map_star", "map_star", "map_star" }, new[] { Sprite("MapBG1(Clone)/Spot1/Star1"), Sprite("MapBG1(Clone)/Spot1/Star2"), Sprite("MapBG1(Clone)/Spot1/Star3") });
+		Assert.Equal(new[] { "map_star", "map_star_no", "map_star_no" }, new[] { Sprite("MapBG1(Clone)/Spot2/Star1"), Sprite("MapBG1(Clone)/Spot2/Star2"), Sprite("MapBG1(Clone)/Spot2/Star3") });
+		Assert.Equal("map_point_green", Sprite("MapBG1(Clone)/Spot3/Point"));
+		Assert.Equal("Omi(Clone)", GameObject.FindGameObjectWithTag("Player").name);
 		Assert.Equal("User", GameObject.FindGameObjectWithTag("Player").transform.parent.name);
 		Assert.Equal("Spot3", GameObject.FindGameObjectWithTag("Player").transform.parent.parent.name);
-		Assert.Equal("map_point_gray", Sprite("MapBG1/Spot4/Point"));
-		Assert.False(Find<BoxCollider>("MapBG1/Spot4").enabled);
-		Assert.False(Find<UISprite>("MapBG1/Spot4/Star1").enabled);
-		Assert.Equal("map_boss_1", Find<UITexture>("MapBG1/Spot5/Boss").mainTexture.name);
-		Assert.Equal("map_2", Find<UITexture>("MapBG2/BG").mainTexture.name);
+		Assert.Equal("map_point_gray", Sprite("MapBG1(Clone)/Spot4/Point"));
+		Assert.False(Find<BoxCollider>("MapBG1(Clone)/Spot4").enabled);
+		Assert.False(Find<UISprite>("MapBG1(Clone)/Spot4/Star1").enabled);
+		Assert.Equal("map_boss_1", Find<UITexture>("MapBG1(Clone)/Spot5/Boss").mainTexture.name);
+		Assert.Equal("map_2", Find<UITexture>("MapBG2(Clone)/BG").mainTexture.name);
 
 		// Amy is on the player's open stage 1-3, Ben on 1-2, Dan on 2-1; a guest sees no pictures
-		Assert.Equal("map_photo2", Sprite("MapBG1/Spot3/FriendProgress/Frame"));
-		Assert.Equal("map_photo1", Sprite("MapBG1/Spot2/FriendProgress/Frame"));
-		Assert.NotNull(GameObject.Find("MapBG2").transform.FindChild("Spot1/FriendProgress"));
-		Assert.Null(Find<UITexture>("MapBG1/Spot3/FriendProgress/Photo").mainTexture);
+		Assert.Equal("map_photo2", Sprite("MapBG1(Clone)/Spot3/FriendProgress(Clone)/Frame"));
+		Assert.Equal("map_photo1", Sprite("MapBG1(Clone)/Spot2/FriendProgress(Clone)/Frame"));
+		Assert.NotNull(GameObject.Find("MapBG2(Clone)").transform.FindChild("Spot1/FriendProgress(Clone)"));
+		Assert.Null(Find<UITexture>("MapBG1(Clone)/Spot3/FriendProgress(Clone)/Photo").mainTexture);
 	}
 
 	[Fact]
 	public void AFailedBigMapInfoOpensTheRetryBoxWhoseLeftButtonAsksAgain()
 	{
 		TestGame.LoginAsGuestToMenu(a => TestGame.Server.FailNext("get_bigmap_info.php"));
-		TestGame.RunUntil(() => TestGame.Shows("PopUpBox"), "retry box");
-		Assert.Equal(Localization.Get("UnknownErrorMsg"), TestGame.Text("PopUpBox", "Message"));
-		Assert.False(TestGame.Shows("Omi"));
-		Tap("PopUpBox", "LeftButtonOnClick");
-		TestGame.RunUntil(() => TestGame.Shows("Omi"), "the map");
+		TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "retry box");
+		Assert.Equal(Localization.Get("UnknownErrorMsg"), TestGame.Text("PopUpBox(Clone)", "Message"));
+		Assert.False(TestGame.Shows("Omi(Clone)"));
+		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.RunUntil(() => TestGame.Shows("Omi(Clone)"), "the map");
 	}
 
 	[Fact]
@@ -135,15 +135,15 @@ public class MenuSceneTests
 			account = a;
 			TestGame.Server.StartNewDay();
 		});
-		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent"), "the award on the map");
+		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent(Clone)"), "the award on the map");
 		Assert.Equal(2, data.m_iContinueLoginDays);
 		Assert.Equal(account.Coins.ToString("000000"), Count("CoinController"));
-		Tap("AdditiveLoginContent", "ConfirmOnClick");
+		Tap("AdditiveLoginContent(Clone)", "ConfirmOnClick");
 
 		TestGame.Server.StartNewDay();
 		Player.Execute("pause");
 		Player.Execute("resume");
-		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent"), "the award on resume");
+		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent(Clone)"), "the award on resume");
 		Assert.Equal(3, data.m_iContinueLoginDays);
 		Assert.Equal(account.Diamonds.ToString("000000"), Count("DiamondController"));
 	}
@@ -154,43 +154,43 @@ public class MenuSceneTests
 		DataManager data = TestGame.LoginAsGuestToMenu();
 		AudioSource[] sounds = GameObject.Find("GameWorld").GetComponents<AudioSource>();
 		Tap("GameWorld", "OptionOnClick");
-		Tap("SettingBox", "MusicButtonOffOnClick");
-		Tap("SettingBox", "SoundButtonOffOnClick");
+		Tap("SettingBox(Clone)", "MusicButtonOffOnClick");
+		Tap("SettingBox(Clone)", "SoundButtonOffOnClick");
 		Assert.Equal(0, PlayerPrefs.GetInt("MusicOn"));
 		Assert.Equal(0, PlayerPrefs.GetInt("SoundOn"));
 		Assert.False(sounds[0].enabled);
 		Assert.False(sounds[1].enabled);
-		Assert.False(Find<UIButton>("SettingBox/Music/Off").isEnabled);
-		Tap("SettingBox", "MusicButtonOnOnClick");
-		Tap("SettingBox", "SoundButtonOnOnClick");
+		Assert.False(Find<UIButton>("SettingBox(Clone)/Music/Off").isEnabled);
+		Tap("SettingBox(Clone)", "MusicButtonOnOnClick");
+		Tap("SettingBox(Clone)", "SoundButtonOnOnClick");
 		Assert.True(sounds[0].enabled && sounds[1].enabled);
 		Assert.Equal(1, PlayerPrefs.GetInt("MusicOn"));
 
-		Tap("SettingBox", "CopyRightButtonOnClick");
-		TestGame.RunUntil(() => TestGame.Shows("BigPopUpBox"), "the copyright box");
-		Assert.Equal("version " + GameServer.ClientVersion, TestGame.Text("BigPopUpBox", "CopyRight/Version"));
+		Tap("SettingBox(Clone)", "CopyRightButtonOnClick");
+		TestGame.RunUntil(() => TestGame.Shows("BigPopUpBox(Clone)"), "the copyright box");
+		Assert.Equal("version " + GameServer.ClientVersion, TestGame.Text("BigPopUpBox(Clone)", "CopyRight/Version"));
 		string[] languages = { "TraditionalChinese", "SimplifiedChinese", "Japanese", "English" };
 		string[] buttons = { "ChineseTButtonOnClick", "ChineseSButtonOnClick", "JapaneseButtonOnClick", "EnglishButtonOnClick" };
 		string[] suffixes = { "_tw", "_cn", "_jp", "_en" };
 		string[] music = { "音樂", "音乐", "ミュージック", "Music" };
 		for (int i = 0; i < 4; i++)
 		{
-			Tap("SettingBox", buttons[i]);
+			Tap("SettingBox(Clone)", buttons[i]);
 			Assert.Equal(languages[i], PlayerPrefs.GetString("LocaleLanguage"));
 			Assert.Equal(languages[i], Localization.language);
-			Assert.Equal(music[i], TestGame.Text("SettingBox", "Music"));
-			Assert.Equal("setting" + suffixes[i], Find<UITexture>("SettingBox/Title").mainTexture.name);
-			Assert.Equal("copyright" + suffixes[i], Find<UITexture>("BigPopUpBox/Title").mainTexture.name);
+			Assert.Equal(music[i], TestGame.Text("SettingBox(Clone)", "Music"));
+			Assert.Equal("setting" + suffixes[i], Find<UITexture>("SettingBox(Clone)/Title").mainTexture.name);
+			Assert.Equal("copyright" + suffixes[i], Find<UITexture>("BigPopUpBox(Clone)/Title").mainTexture.name);
 		}
-		Tap("BigPopUpBox", "CenterButtonOnClick");
+		Tap("BigPopUpBox(Clone)", "CenterButtonOnClick");
 
-		Tap("SettingBox", "FBSDKLogin");
+		Tap("SettingBox(Clone)", "FBSDKLogin");
 		TestGame.RunUntil(() => "FB".Equals(PlayerPrefs.GetString("LoginType")), "the bind");
-		TestGame.RunUntil(() => !TestGame.Shows("SettingBox") && TestGame.Shows("Omi"), "the map again");
+		TestGame.RunUntil(() => !TestGame.Shows("SettingBox(Clone)") && TestGame.Shows("Omi(Clone)"), "the map again");
 		Assert.Equal("FB", data.m_UserData.m_strLoginType);
 		Assert.Equal(FB.AccessToken, TestGame.Server.FindAccount(data.m_strFENTATRAToken).FbId);
-		TestGame.RunUntil(() => Find<UITexture>("MapBG1/Spot1/FriendProgress/Photo").mainTexture != null, "the friend's picture");
-		Assert.Equal("picture_100000000000103", Find<UITexture>("MapBG1/Spot1/FriendProgress/Photo").mainTexture.name);
+		TestGame.RunUntil(() => Find<UITexture>("MapBG1(Clone)/Spot1/FriendProgress(Clone)/Photo").mainTexture != null, "the friend's picture");
+		Assert.Equal("picture_100000000000103", Find<UITexture>("MapBG1(Clone)/Spot1/FriendProgress(Clone)/Photo").mainTexture.name);
 	}
 
 	[Fact]
@@ -198,10 +198,10 @@ public class MenuSceneTests
 	{
 		DataManager data = TestGame.LoginAsGuestToMenu();
 		Tap("GameWorld", "FriendOnClick");
-		Assert.Equal(Localization.Get("FriendFBNotLoginMsg"), TestGame.Text("PopUpBox", "Message"));
-		Tap("PopUpBox", "LeftButtonOnClick");
+		Assert.Equal(Localization.Get("FriendFBNotLoginMsg"), TestGame.Text("PopUpBox(Clone)", "Message"));
+		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => "FB".Equals(PlayerPrefs.GetString("LoginType")), "the bind");
-		TestGame.RunUntil(() => TestGame.Shows("Omi"), "the map again");
+		TestGame.RunUntil(() => TestGame.Shows("Omi(Clone)"), "the map again");
 		Assert.Equal(FB.UserId, data.m_UserData.m_strFBUserId);
 		Assert.Equal("fb", TestGame.Server.FindAccount(data.m_strFENTATRAToken).LoginType);
 	}
@@ -231,11 +231,11 @@ public class MenuSceneTests
 		Assert.Equal((coins + GameServer.CollectionAwardCoins).ToString("000000"), Count("CoinController"));
 		Assert.True(Find<UISprite>("CoinController/Bling1").enabled);
 		Tap("BookObj1", "GetButtonOnClick");
-		TestGame.RunUntil(() => TestGame.Shows("PopUpBox"), "the second claim's answer");
-		Assert.Equal("已領取", TestGame.Text("PopUpBox", "Message"));
+		TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "the second claim's answer");
+		Assert.Equal("已領取", TestGame.Text("PopUpBox(Clone)", "Message"));
 		Assert.Equal(coins + GameServer.CollectionAwardCoins, account.Coins);
 
 		Tap("BookObj1", "Item2OnClick");
-		Assert.Equal("Red Mushroom\nGrows in the first forest.", TestGame.Text("BookPopUp", "Disp"));
+		Assert.Equal("Red Mushroom\nGrows in the first forest.", TestGame.Text("BookPopUp(Clone)", "Disp"));
 	}
 }

@@ -107,9 +107,9 @@ public static class TestGame
 	{
 		typeof(FB).GetProperty("IsLoggedIn").SetValue(null, false, null);
 		DataManager data = StartScene("LoginScene", true);
-		foreach (string[] tap in new[] { new[] { "LoginUI", "GameWorld", "GuestLogin" }, new[] { "PopUpBox", "PopUpBox", "RightButtonOnClick" },
-			new[] { "PopUpBox", "PopUpBox", "RightButtonOnClick" }, new[] { "BigPopUpBox", "BigPopUpBox", "RightButtonOnClick" },
-			new[] { "AdditiveLoginContent", "AdditiveLoginContent", "ConfirmOnClick" }, new[] { "Start", "GameWorld", "GoToMenuScene" } })
+		foreach (string[] tap in new[] { new[] { "LoginUI", "GameWorld", "GuestLogin" }, new[] { "PopUpBox(Clone)", "PopUpBox(Clone)", "RightButtonOnClick" },
+			new[] { "PopUpBox(Clone)", "PopUpBox(Clone)", "RightButtonOnClick" }, new[] { "BigPopUpBox(Clone)", "BigPopUpBox(Clone)", "RightButtonOnClick" },
+			new[] { "AdditiveLoginContent(Clone)", "AdditiveLoginContent(Clone)", "ConfirmOnClick" }, new[] { "Start", "GameWorld", "GoToMenuScene" } })
 		{
 			RunUntil(() => Shows(tap[0]), tap[0]);
 			Player.Tap(tap[1], tap[2], null);

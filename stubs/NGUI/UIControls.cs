@@ -217,11 +217,10 @@ public static class RealTime
 
 public static class NGUITools
 {
-	// A copy of the prefab (keeping its name) under the parent, at its place with scale one.
+	// A copy of the prefab (named as Instantiate names it, "<name>(Clone)") under the parent, at its place with scale one.
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
 		GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
-		go.name = prefab.name;
 		if (parent != null)
 		{
 			Transform t = go.transform;

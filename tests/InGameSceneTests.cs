@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+using Xunit;
+using APISTATE = ApiTaskHelper.APISTATE;
+
+/// <summary>
+/// Stage 1-1 played in InGameScene: drawn with the mouse as the player draws it (Player.Drag), walked,
+/// passed or failed, and the result box.
+/// </summary>
+public class InGameSceneTests
+{
+	static readonly string[] ShortPath = { "Path40", "Path41", "Path42", "Path32", "Path33", "Path34", "Path35", "Path45", "Path46", "Path47" };
+
+	readonly List<string> m_Loaded = new List<string>();
+	DataManager m_Data;
+
+	static void Post(DataManager data, string name, DataManager.DataCallbackDelegate handler, params string[] pairs)
+	{
+		StringBuilder form = new StringBuilder("token=" + Uri.EscapeDataString(data.m_strFENTATRAToken ?? string.Empty));
+		for (int i = 0; i + 1 < pairs.Length; i += 2)
+		{
+			form.Append("&" + pairs[i] + "=" + Uri.EscapeDataString(pairs[i + 1]));
+		}
+		Assert.Equal(APISTATE.API_STATE_SUCCESS, TestGame.Wait<APISTATE>(done => new HttpRequestHelper().PostData(
+			TestGame.Server.Url + name, form.ToString(), (state, text) => done(state), handler)));
+	}
+
+	// What login and the menu leave before stage 1-1 (a guest with the day's award taken, the stages loaded,
+	// 1-1 chosen), then InGameScene as the engine loads it; a later InGameScene is loaded too, MenuScene only noted.
+	void StartStage()
+	{
+		EngineHost.Reset();
+		m_Data = TestGame.NewDataManager();
+		Post(m_Data, "guest_login.php", m_Data.onLoginDone, "app_id", m_Data.m_strAppId, "platform", "android", "language", "en");
+		Post(m_Data, "get_continue_days.php", m_Data.onContinueDaysDone);
+		Post(m_Data, "get_stages.php", m_Data.onGetStagesDataDone, "area", "1");
+		Post(m_Data, "get_stages.php", m_Data.onGetStagesDataDone, "area", "2");
+		m_Data.m_iAreaId = 1;
+		m_Data.m_iStageId = 1;
+		EngineHost.SceneLoader = name =>
+		{
+			m_Loaded.Add(name);
+			if (name == "InGameScene")
+			{
+				Player.LoadScene(name);
+			}
+		};
+		Player.LoadScene("InGameScene");
+		TestGame.RunUntil(() => !TestGame.Shows("Splash"), "stage prepared");
+	}
+
+	GameServer.Account Account
+	{
+		get { return TestGame.Server.FindAccount(m_Data.m_strFENTATRAToken); }
+	}
+
+	// Game time passing (frames without waiting on the clock).
+	static void Play(float seconds)
+	{
+		for (int i = 0; i < seconds / EngineHost.FrameTime; i++)
+		{
+			EngineHost.Frame();
+		}
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	static string Sprite(string name)
+	{
+		return GameObject.Find(name).GetComponent<UISprite>().spriteName;
+	}
+
+	static BrickScript Brick(string cell)
+	{
+		return GameObject.Find(cell).transform.FindChild("Brick").GetComponent<BrickScript>();
+	}
+
+	static PathController Path
+	{
+		get { return GameObject.Find("PathCollector").GetComponent<PathController>(); }
+	}
+
+	static Vector3 OmiPosition
+	{
+		get { return GameObject.Find("OmiObj").transform.localPosition; }
+	}
+
+	static void Tap(string objectName, string method)
+	{
+		TestGame.RunUntil(() => TestGame.Shows(objectName), objectName);
+		Player.Tap(objectName, method, null);
+	}
+
+	[Fact]
+	public void TheStageIsPreparedFromItsFile()
+	{
+		StartStage();
+		Transform stage = GameObject.Find("Stage").transform;
+		Assert.Equal(3, stage.childCount);
+		Assert.Equal("stage_number_1", stage.GetChild(1).GetComponent<UISprite>().spriteName);
+		Assert.Equal("stage_number_1", stage.GetChild(2).GetComponent<UISprite>().spriteName);
+		Assert.Equal("time_number_6", Sprite("Digit1"));
+		Assert.Equal("time_number_0", Sprite("Digit2"));
+		Assert.Equal("walking_number_1walking_number_6", Sprite("G1") + Sprite("G2"));
+		Assert.Equal("walking_number_2walking_number_0", Sprite("N1") + Sprite("N2"));
+		Assert.Equal("walking_number_2walking_number_6", Sprite("B1") + Sprite("B2"));
+
+		Assert.True(Brick("Path43").IsAllBlock);
+		Assert.True(Brick("Path44").IsAllBlock);
+		Assert.True(Brick("Path45").EntranceData.Up && !Brick("Path45").EntranceData.Left && Brick("Path45").ExitData.Right);
+		Assert.False(Brick("Path33").IsAllBlock);
+		Assert.True(Brick("Path40").IsOutSet);
+		Assert.True(Brick("Path47").IsGoal);
+		Assert.Equal(GameObject.Find("Path40").transform.localPosition, OmiPosition);
+		Assert.False(TestGame.Shows("Panel"));
+	}
+
+	[Fact]
+	public void OnlyOpenCellsJoinThePathWhichIsCountedAndGradedAndReleasingStartsOmi()
+	{
+		StartStage();
+		Player.Drag("Path40", "Path30", "Path20", "Path10", "Path00", "Path01", "Path11", "Path21", "Path31", "Path41", "Path42",
+			"Path43", "Path32", "Path22", "Path12", "Path02", "Path03", "Path13", "Path23", "Path33", "Path34", "Path35", "Path45",
+			"Path46", "Path47");
+
+		Assert.Equal(24, Path.OMIPathList.Count);
+		Assert.DoesNotContain(new Vector2(4, 3), Path.OMIPathList);
+		Assert.Equal(string.Empty, Brick("Path43").LineSprite.spriteName);
+		Assert.Equal("line", Brick("Path30").LineSprite.spriteName);
+		Assert.Equal("corner", Brick("Path00").LineSprite.spriteName);
+		Assert.Equal(24, PathCounter.iPathCount);
+		Assert.Equal(PathCounter.PathEvaluate.BAD, GameObject.Find("PathCountBar").GetComponent<PathCounter>().GetPathEvaluate());
+		Assert.True(GameObject.Find("OmiObj").GetComponent<TweenPosition>().enabled);
+		Assert.Equal("walk_back", GameObject.Find("Omi").GetComponent<SkeletonAnimation>().AnimationName);
+	}
+
+	[Fact]
+	public void OmiWalksThePathCellByCellWhileTheTimeRuns()
+	{
+		StartStage();
+		Player.Drag(ShortPath);
+		TestGame.RunUntil(() => Brick("Path42").LineSprite.color.Equals(Color.green), "Omi on the third cell");
+		Assert.True(Brick("Path41").LineSprite.color.Equals(Color.green));
+		Assert.False(Brick("Path32").LineSprite.color.Equals(Color.green));
+		Assert.Equal(GameObject.Find("Path42").transform.localPosition, GameObject.Find("OmiObj").GetComponent<TweenPosition>().from);
+		Assert.Equal("walk_back", GameObject.Find("Omi").GetComponent<SkeletonAnimation>().AnimationName);
+		Assert.Equal("time_number_5", Sprite("Digit1"));
+		Assert.True(TimeController.iGameTime >= 1);
+	}
+
+	[Fact]
+	public void ReachingTheGoalEvaluatesSavesAndTheResultBoxGoesOnRetriesOrBackToTheMap()
+	{
+		StartStage();
+		int diamonds = Account.Diamonds;
+		Player.Drag(ShortPath);
+		TestGame.RunUntil(() => TestGame.Shows("Bottom"), "the result box's buttons");
+
+		Assert.Equal("stand_victory", GameObject.Find("Omi").GetComponent<SkeletonAnimation>().AnimationName);
+		Assert.Equal("00:0" + TimeController.iGameTime, TestGame.Text("ResultPopUp(Clone)", "TimeValue"));
+		Assert.Equal("10", TestGame.Text("ResultPopUp(Clone)", "PathValue"));
+		Assert.True(TestGame.Shows("TimeGood") && TestGame.Shows("PathGood") && TestGame.Shows("MissionGood"));
+		Assert.Equal("star2star2star2", Sprite("Star1") + Sprite("Star2") + Sprite("Star3"));
+		Assert.Equal("font01", GameObject.Find("Evaluate").GetComponent<UITexture>().mainTexture.name);
+		Assert.True(TestGame.Shows("ExcellentLight") && TestGame.Shows("NextButton"));
+		Assert.Equal(3, Account.Evaluations["1-1"]);
+		Assert.Equal(diamonds + 3, Account.Diamonds);
+
+		Post(m_Data, "get_bigmap_info.php", m_Data.onBigMapInfoDone);
+		Assert.Equal(3, m_Data.m_Stages[0][0].m_iEvaluate);
+		Assert.Equal(1, m_Data.m_UserData.m_iCurStage);
+
+		int energy = Account.Energy;
+		Tap("ResultPopUp(Clone)", "Retry");
+		TestGame.RunUntil(() => m_Loaded.Contains("InGameScene") && !TestGame.Shows("Splash"), "the stage again");
+		Assert.Equal(energy - 1, Account.Energy);
+		Assert.False(TestGame.Shows("ResultPopUp(Clone)"));
+
+		Player.Drag(ShortPath);
+		Tap("ResultPopUp(Clone)", "GoToMap");
+		Assert.Equal("MenuScene", m_Loaded[m_Loaded.Count - 1]);
+	}
+
+	[Fact]
+	public void TooSlowIsNotAPassAndSavesNothing()
+	{
+		StartStage();
+		Player.Drag("Path40", "Path41");
+		Play(31);
+		Player.Drag(ShortPath);
+		TestGame.RunUntil(() => TestGame.Shows("Bottom"), "the result box's buttons");
+
+		Assert.False(TestGame.Shows("TimeGood"));
+		Assert.Equal("star2star2star2_no", Sprite("Star1") + Sprite("Star2") + Sprite("Star3"));
+		Assert.Equal("font02", GameObject.Find("Evaluate").GetComponent<UITexture>().mainTexture.name);
+		Assert.False(TestGame.Shows("NextButton"));
+		Assert.False(Account.Evaluations.ContainsKey("1-1"));
+		Assert.Equal(0, Account.CurStage);
+	}
+
+	[Fact]
+	public void APathShortOfTheGoalIsDroppedAndTheTimeRunsOutThenRestartOrMenu()
+	{
+		StartStage();
+		Player.Drag("Path40", "Path41", "Path42");
+		Assert.Single(Path.OMIPathList);
+		Assert.Equal(0, PathCounter.iPathCount);
+		Assert.Equal(string.Empty, Brick("Path41").LineSprite.spriteName);
+		Assert.False(GameObject.Find("OmiObj").GetComponent<TweenPosition>().enabled);
+
+		Play(60);
+		TestGame.RunUntil(() => TestGame.Shows("RestartButton") && TestGame.Shows("MenuButton"), "game over buttons");
+		Assert.Equal("time_number_0time_number_0", Sprite("Digit1") + Sprite("Digit2"));
+		Assert.Equal(GameController.GameState.GAME_END, GameController.m_eGameState);
+
+		int energy = Account.Energy;
+		Tap("GameWorld", "RestartGame");
+		TestGame.RunUntil(() => m_Loaded.Contains("InGameScene") && !TestGame.Shows("Splash"), "the stage again");
+		Assert.Equal(energy - 1, Account.Energy);
+		Assert.False(TestGame.Shows("RestartButton"));
+
+		Player.Drag("Path40", "Path41");
+		Play(60);
+		TestGame.RunUntil(() => TestGame.Shows("MenuButton"), "game over buttons");
+		Player.Tap("GameWorld", "BackToMenu", null);
+		Assert.Equal("MenuScene", m_Loaded[m_Loaded.Count - 1]);
+	}
+
+	[Fact]
+	public void RestartWithoutEnergyAsksForEnergy()
+	{
+		StartStage();
+		Player.Drag("Path40", "Path41");
+		Play(60);
+		TestGame.RunUntil(() => TestGame.Shows("RestartButton"), "game over buttons");
+		Account.Energy = 0;
+		Player.Tap("GameWorld", "RestartGame", null);
+		TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "less energy box");
+		Assert.Equal(Localization.Get("MsgBoxLessEnergy"), TestGame.Text("PopUpBox(Clone)", "Message"));
+		Assert.Empty(m_Loaded);
+	}
+
+	[Fact]
+	public void PauseStopsTheTimeAndOmiUntilResumed()
+	{
+		StartStage();
+		Player.Drag(ShortPath);
+		Play(1);
+		Tap("GameWorld", "PauseResumeGame");
+		Assert.True(TestGame.Shows("SetControl"));
+		Vector3 omi = OmiPosition;
+		int time = TimeController.iGameTime;
+		Play(2);
+		Assert.Equal(omi, OmiPosition);
+		Assert.Equal(time, TimeController.iGameTime);
+
+		Tap("GameWorld", "PauseResumeGame");
+		Assert.False(TestGame.Shows("SetControl"));
+		Play(2);
+		Assert.NotEqual(omi, OmiPosition);
+		Assert.True(TimeController.iGameTime > time);
+	}
+}
