@@ -1,6 +1,7 @@
 // The start: does the engine's part of running the game. Starts the server stand-in (unless GAME_LOGIN_HOST
 // is set), loads the first scene and runs frames in real time, reading commands on standard input, one a line:
 //   <object name> <method> [argument]   a tap: SendMessage to that active object, as its button would
+//                                       (<name>#<n>: the n-th active object of that name, e.g. a list's row)
 //   look                                the active objects, with each label's text and sprite or texture name
 //   wait <seconds>                      runs frames
 //   drag <object> <object> ...          Fire1 held with the mouse over each object in turn, then released
@@ -157,7 +158,7 @@ public static class Player
 
 	public static void Tap(string objectName, string method, string argument)
 	{
-		GameObject target = GameObject.Find(objectName);
+		GameObject target = Find(objectName);
 		if (target == null)
 		{
 			Console.WriteLine("no active object " + objectName);
@@ -177,6 +178,40 @@ public static class Player
 			target.SendMessage(method, argument);
 		}
 		RunFrames(1);
+	}
+
+	// An active object by name; "<name>#<n>" is the n-th active object of that name in the order `look` prints
+	// them (the rows of a list share their view's name).
+	public static GameObject Find(string objectName)
+	{
+		int hash = objectName.LastIndexOf('#');
+		int n;
+		if (hash < 0 || !int.TryParse(objectName.Substring(hash + 1), out n))
+		{
+			return GameObject.Find(objectName);
+		}
+		List<GameObject> found = new List<GameObject>();
+		foreach (GameObject root in EngineHost.RootObjects())
+		{
+			Find(root.transform, objectName.Substring(0, hash), found);
+		}
+		return n >= 1 && n <= found.Count ? found[n - 1] : null;
+	}
+
+	static void Find(Transform transform, string name, List<GameObject> found)
+	{
+		if (!EngineHost.IsActive(transform.gameObject))
+		{
+			return;
+		}
+		if (transform.gameObject.name == name)
+		{
+			found.Add(transform.gameObject);
+		}
+		for (int i = 0; i < transform.childCount; i++)
+		{
+			Find(transform.GetChild(i), name, found);
+		}
 	}
 
 	// Fire1 held with the mouse over each object in turn, a frame each (the stand-in camera's screen is the

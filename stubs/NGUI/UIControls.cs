@@ -1,4 +1,5 @@
-// Stand-in for NGUI's (3.x) controls and helpers: UIButton (sprites by state, isEnabled), UIPanel, UIScrollView,
+// Stand-in for NGUI's (3.x) controls and helpers: UIButton (sprites by state, isEnabled; a tap, the OnClick
+// message, runs its onClick list as the view wires it), UIPanel, UIScrollView,
 // UIGrid (lays its children out in cells), SpringPanel (moves a panel toward a place over frames), UICamera,
 // RealTime and NGUITools.AddChild (a copy of a prefab under a parent).
 using System;
@@ -43,6 +44,20 @@ public class UIButton : MonoBehaviour
 				collider.enabled = value;
 			}
 			SetSprite(value ? m_NormalSprite : m_DisabledSprite);
+		}
+	}
+
+	public List<EventDelegate> onClick = new List<EventDelegate>();
+
+	// What the camera sends to the tapped button: an enabled button runs what its view wires.
+	void OnClick()
+	{
+		if (isEnabled)
+		{
+			foreach (EventDelegate click in onClick.ToArray())
+			{
+				click.Execute(null);
+			}
 		}
 	}
 

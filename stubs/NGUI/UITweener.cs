@@ -1,8 +1,9 @@
 // Stand-in for NGUI's (3.x) tweens: UITweener runs each frame while enabled (EngineHost's tween step): after
 // its delay, tweenFactor goes from 0 to 1 over duration (Once, Loop or PingPong; PlayReverse runs it back);
 // a Once tween that ends disables itself and calls its onFinished list (EventDelegate: a method of a target
-// script, given the tween when it takes one). TweenPosition, TweenScale, TweenRotation (local Vector3s),
-// TweenAlpha (the alpha of the widget on the same object) and TweenTransform (from one Transform to another).
+// script, given the tween when it takes one, or the objects its view sets as parameters). TweenPosition,
+// TweenScale, TweenRotation (local Vector3s), TweenAlpha (the alpha of the widget on the same object) and
+// TweenTransform (from one Transform to another).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -11,10 +12,18 @@ using UnityEngine;
 [Serializable]
 public class EventDelegate
 {
+	[Serializable]
+	public class Parameter
+	{
+		public UnityEngine.Object obj;
+	}
+
 	public MonoBehaviour target;
 	public string methodName;
+	public Parameter[] parameters;
 
-	// Calls the target's method (public or private); one that takes a parameter is given the tween.
+	// Calls the target's method (public or private); one that takes a parameter is given the view's parameter
+	// objects when it sets them, else the tween.
 	public void Execute(UITweener tween)
 	{
 		if (target == null || string.IsNullOrEmpty(methodName))
@@ -33,6 +42,11 @@ public class EventDelegate
 				if (parameters.Length == 0)
 				{
 					method.Invoke(target, null);
+					return;
+				}
+				if (this.parameters != null && this.parameters.Length == parameters.Length)
+				{
+					method.Invoke(target, Array.ConvertAll(this.parameters, p => (object)p.obj));
 					return;
 				}
 				if (parameters.Length == 1 && parameters[0].ParameterType.IsInstanceOfType(tween))

@@ -25,6 +25,8 @@ public class TipMsgBoxScript : MonoBehaviour
 
 	//由GameController自己處理下一步的步驟
 	private static readonly string[] CONTROLLER_NEXT = { "Move", "TimeStop", "TriggerEnter", "GamePass", "GameOver" };
+	//提示手等玩家點選，由呼叫者處理下一步 (PassConditionPopUp點選道具)
+	private const int TIPHAND_WAIT_TAP = 2;
 
 	void Awake()
 	{
@@ -125,8 +127,9 @@ public class TipMsgBoxScript : MonoBehaviour
 		//箭頭
 		SetUpArrows(data);
 
-		//下一步
-		if (m_TipCallback != null && System.Array.IndexOf(CONTROLLER_NEXT, data.m_strNext) < 0)
+		//下一步：其餘的步驟時間到就進行下一步
+		if (m_TipCallback != null && System.Array.IndexOf(CONTROLLER_NEXT, data.m_strNext) < 0 &&
+		    data.m_iTipHandNextState != TIPHAND_WAIT_TAP)
 		{
 			StartCoroutine(DelayNextState(m_iStep, data.m_fTimeDelayNextState));
 		}
