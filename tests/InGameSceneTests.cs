@@ -178,6 +178,9 @@ public class InGameSceneTests
 		Assert.False(TestGame.Shows("ResultPopUp(Clone)"));
 
 		Player.Drag(ShortPath);
+		Tap("ResultPopUp(Clone)", "GoToNextState");
+		TestGame.RunUntil(() => TestGame.Shows("PassConditionPopUp(Clone)")
+			&& TestGame.Text("PassConditionPopUp(Clone)", "Title/Label") == "Stage 1-2", "the next stage's condition box");
 		Tap("ResultPopUp(Clone)", "GoToMap");
 		Assert.Equal("MenuScene", m_Loaded[m_Loaded.Count - 1]);
 	}
