@@ -18,13 +18,7 @@ public class InGameSceneTests
 
 	static void Post(DataManager data, string name, DataManager.DataCallbackDelegate handler, params string[] pairs)
 	{
-		StringBuilder form = new StringBuilder("token=" + Uri.EscapeDataString(data.m_strFENTATRAToken ?? string.Empty));
-		for (int i = 0; i + 1 < pairs.Length; i += 2)
-		{
-			form.Append("&" + pairs[i] + "=" + Uri.EscapeDataString(pairs[i + 1]));
-		}
-		Assert.Equal(APISTATE.API_STATE_SUCCESS, TestGame.Wait<APISTATE>(done => new HttpRequestHelper().PostData(
-			TestGame.Server.Url + name, form.ToString(), (state, text) => done(state), handler)));
+		Assert.Equal(APISTATE.API_STATE_SUCCESS, TestGame.Post(data, name, handler, pairs));
 	}
 
 	// What login and the menu leave before stage 1-1 (a guest with the day's award taken, the stages loaded,

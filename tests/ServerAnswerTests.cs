@@ -12,13 +12,7 @@ public class ServerAnswerTests
 
 	APISTATE Post(string name, DataManager.DataCallbackDelegate handler, params string[] pairs)
 	{
-		StringBuilder form = new StringBuilder("token=" + Uri.EscapeDataString(m_Data.m_strFENTATRAToken ?? string.Empty));
-		for (int i = 0; i + 1 < pairs.Length; i += 2)
-		{
-			form.Append("&" + pairs[i] + "=" + Uri.EscapeDataString(pairs[i + 1]));
-		}
-		return TestGame.Wait<APISTATE>(done => new HttpRequestHelper().PostData(
-			TestGame.Server.Url + name, form.ToString(), (state, text) => done(state), handler));
+		return TestGame.Post(m_Data, name, handler, pairs);
 	}
 
 	void GuestLogin()

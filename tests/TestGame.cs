@@ -6,6 +6,17 @@ using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestFramework("TestGameFramework", "Game.Tests")]
+
+/// <summary>Before any test: the server stand-in started and the save folder set, as the player does.</summary>
+public class TestGameFramework : Xunit.Sdk.XunitTestFramework
+{
+	public TestGameFramework(Xunit.Abstractions.IMessageSink messageSink) : base(messageSink)
+	{
+		Environment.SetEnvironmentVariable("GAME_SAVE_PATH", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+		GameServer server = TestGame.Server;
+	}
+}
 
 /// <summary>
 /// What the engine and the player set up before the game runs: a save folder, the server stand-in on a
@@ -23,7 +34,6 @@ public static class TestGame
 			{
 				if (m_Server == null)
 				{
-					Environment.SetEnvironmentVariable("GAME_SAVE_PATH", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
 					m_Server = new GameServer();
 					m_Server.Start(0);
 					Environment.SetEnvironmentVariable("GAME_LOGIN_HOST", m_Server.Url);
@@ -39,6 +49,18 @@ public static class TestGame
 		GameServer server = Server;
 		typeof(DataManager).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		return DataManager.GetInstance();
+	}
+
+	/// <summary>A request posted as the game posts it (with the login's token), its answer through the handler.</summary>
+	public static ApiTaskHelper.APISTATE Post(DataManager data, string name, DataManager.DataCallbackDelegate handler, params string[] pairs)
+	{
+		System.Text.StringBuilder form = new System.Text.StringBuilder("token=" + Uri.EscapeDataString(data.m_strFENTATRAToken ?? string.Empty));
+		for (int i = 0; i + 1 < pairs.Length; i += 2)
+		{
+			form.Append("&" + pairs[i] + "=" + Uri.EscapeDataString(pairs[i + 1]));
+		}
+		return Wait<ApiTaskHelper.APISTATE>(done => new HttpRequestHelper().PostData(
+			Server.Url + name, form.ToString(), (state, text) => done(state), handler));
 	}
 
 	/// <summary>Waits for a callback that the game's worker thread makes.</summary>

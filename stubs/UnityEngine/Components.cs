@@ -1,5 +1,5 @@
 // Stand-in for the engine's (Unity 4) assets and built-in components that the game touches: Texture and
-// AudioClip (named placeholders), AudioSource and ParticleSystem (keep state and print), Rigidbody.velocity,
+// AudioClip (named placeholders), AudioSource and ParticleSystem (keep state and print), Rigidbody.velocity (moves its object),
 // Collider/BoxCollider (enabled, world box for trigger contacts, see EngineHost), MeshRenderer.enabled.
 using System;
 

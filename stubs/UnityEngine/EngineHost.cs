@@ -1,5 +1,5 @@
 // The stand-in engine's own host API (not Unity API): the scene's objects, the frame loop, messages by name,
-// coroutines, Invoke, end-of-frame destroys, trigger contacts and scene loading. The host (the player, tests)
+// coroutines, Invoke, end-of-frame destroys, Rigidbody velocities, trigger contacts and scene loading. The host (the player, tests)
 // calls Frame() to run one frame of EngineHost.FrameTime seconds, sets SceneLoader to make the named scene,
 // watches QuitRequested, and calls Reset() between tests.
 using System;
@@ -88,6 +88,7 @@ namespace UnityEngine
 						CallMessage(behaviour, "FixedUpdate");
 					}
 				}
+				MoveBodies();
 				RunTriggers();
 			}
 
@@ -523,6 +524,19 @@ namespace UnityEngine
 		}
 
 		// ---- trigger contacts ----
+
+		// A Rigidbody's object moves by its velocity (world units a second) each fixed step.
+		static void MoveBodies()
+		{
+			foreach (GameObject go in m_Objects.ToArray())
+			{
+				Rigidbody body = go.activeInHierarchy ? go.GetComponent<Rigidbody>() : null;
+				if (body != null && body.velocity != Vector3.zero)
+				{
+					go.transform.position = go.transform.position + body.velocity * Time.deltaTime;
+				}
+			}
+		}
 
 		// Two enabled colliders whose world boxes start to overlap, one of them with a Rigidbody: each object
 		// gets OnTriggerEnter(the other collider).

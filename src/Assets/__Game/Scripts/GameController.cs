@@ -1088,7 +1088,7 @@ public class GameController : ApiHandlerScene, ITipCallback
                             GameObject parent = GameObject.Find("Path" + x + y);
                             if( parent != null  && tDict.Contains( "type" ) && jsonData[ "Item" ][ i ][ "type" ].IsString )
                             {
-                                ResourceRequest pr = Resources.LoadAsync("Item" , typeof(GameObject));
+                                ResourceRequest pr = Resources.LoadAsync("friend".Equals(jsonData[ "Item" ][ i ][ "type" ].ToString()) ? "ItemFriend" : "Item" , typeof(GameObject));
                                 yield return pr;
                                 if( pr != null && pr.asset != null )
                                 {
