@@ -45,7 +45,6 @@ namespace LitJson
 		public bool IsArray { get { return m_Kind == Kind.Array; } }
 		public bool IsString { get { return m_Kind == Kind.String; } }
 		public bool IsInt { get { return m_Kind == Kind.Int; } }
-		public bool IsLong { get { return m_Kind == Kind.Long; } }
 		public bool IsDouble { get { return m_Kind == Kind.Double; } }
 		public bool IsBoolean { get { return m_Kind == Kind.Boolean; } }
 
