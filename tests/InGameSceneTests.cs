@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 using Xunit;
-using APISTATE = ApiTaskHelper.APISTATE;
 
 /// <summary>
 /// Stage 1-1 played in InGameScene: drawn with the mouse as the player draws it (Player.Drag), walked,
@@ -16,23 +14,9 @@ public class InGameSceneTests
 	readonly List<string> m_Loaded = new List<string>();
 	DataManager m_Data;
 
-	static void Post(DataManager data, string name, DataManager.DataCallbackDelegate handler, params string[] pairs)
-	{
-		Assert.Equal(APISTATE.API_STATE_SUCCESS, TestGame.Post(data, name, handler, pairs));
-	}
-
-	// What login and the menu leave before stage 1-1 (a guest with the day's award taken, the stages loaded,
-	// 1-1 chosen), then InGameScene as the engine loads it; a later InGameScene is loaded too, MenuScene only noted.
+	// Stage 1-1 as login and the map leave it; a later InGameScene is loaded too, MenuScene only noted.
 	void StartStage()
 	{
-		EngineHost.Reset();
-		m_Data = TestGame.NewDataManager();
-		Post(m_Data, "guest_login.php", m_Data.onLoginDone, "app_id", m_Data.m_strAppId, "platform", "android", "language", "en");
-		Post(m_Data, "get_continue_days.php", m_Data.onContinueDaysDone);
-		Post(m_Data, "get_stages.php", m_Data.onGetStagesDataDone, "area", "1");
-		Post(m_Data, "get_stages.php", m_Data.onGetStagesDataDone, "area", "2");
-		m_Data.m_iAreaId = 1;
-		m_Data.m_iStageId = 1;
 		EngineHost.SceneLoader = name =>
 		{
 			m_Loaded.Add(name);
@@ -41,23 +25,12 @@ public class InGameSceneTests
 				Player.LoadScene(name);
 			}
 		};
-		Player.LoadScene("InGameScene");
-		TestGame.RunUntil(() => !TestGame.Shows("Splash"), "stage prepared");
+		m_Data = TestGame.StartStage(1);
 	}
 
 	GameServer.Account Account
 	{
 		get { return TestGame.Server.FindAccount(m_Data.m_strFENTATRAToken); }
-	}
-
-	// Game time passing (frames without waiting on the clock).
-	static void Play(float seconds)
-	{
-		for (int i = 0; i < seconds / EngineHost.FrameTime; i++)
-		{
-			EngineHost.Frame();
-		}
-		Assert.Empty(EngineHost.Exceptions);
 	}
 
 	static string Sprite(string name)
@@ -78,12 +51,6 @@ public class InGameSceneTests
 	static Vector3 OmiPosition
 	{
 		get { return GameObject.Find("OmiObj").transform.localPosition; }
-	}
-
-	static void Tap(string objectName, string method)
-	{
-		TestGame.RunUntil(() => TestGame.Shows(objectName), objectName);
-		Player.Tap(objectName, method, null);
 	}
 
 	[Fact]
@@ -161,21 +128,21 @@ public class InGameSceneTests
 		Assert.Equal(3, Account.Evaluations["1-1"]);
 		Assert.Equal(diamonds + 3, Account.Diamonds);
 
-		Post(m_Data, "get_bigmap_info.php", m_Data.onBigMapInfoDone);
+		TestGame.PostOk(m_Data, "get_bigmap_info.php", m_Data.onBigMapInfoDone);
 		Assert.Equal(3, m_Data.m_Stages[0][0].m_iEvaluate);
 		Assert.Equal(1, m_Data.m_UserData.m_iCurStage);
 
 		int energy = Account.Energy;
-		Tap("ResultPopUp(Clone)", "Retry");
+		TestGame.Tap("ResultPopUp(Clone)", "Retry");
 		TestGame.RunUntil(() => m_Loaded.Contains("InGameScene") && !TestGame.Shows("Splash"), "the stage again");
 		Assert.Equal(energy - 1, Account.Energy);
 		Assert.False(TestGame.Shows("ResultPopUp(Clone)"));
 
 		Player.Drag(ShortPath);
-		Tap("ResultPopUp(Clone)", "GoToNextState");
+		TestGame.Tap("ResultPopUp(Clone)", "GoToNextState");
 		TestGame.RunUntil(() => TestGame.Shows("PassConditionPopUp(Clone)")
 			&& TestGame.Text("PassConditionPopUp(Clone)", "Title/Label") == "Stage 1-2", "the next stage's condition box");
-		Tap("ResultPopUp(Clone)", "GoToMap");
+		TestGame.Tap("ResultPopUp(Clone)", "GoToMap");
 		Assert.Equal("MenuScene", m_Loaded[m_Loaded.Count - 1]);
 	}
 
@@ -184,7 +151,7 @@ public class InGameSceneTests
 	{
 		StartStage();
 		Player.Drag("Path40", "Path41");
-		Play(31);
+		TestGame.Play(31);
 		Player.Drag(ShortPath);
 		TestGame.RunUntil(() => TestGame.Shows("Bottom"), "the result box's buttons");
 
@@ -206,19 +173,19 @@ public class InGameSceneTests
 		Assert.Equal(string.Empty, Brick("Path41").LineSprite.spriteName);
 		Assert.False(GameObject.Find("OmiObj").GetComponent<TweenPosition>().enabled);
 
-		Play(60);
+		TestGame.Play(60);
 		TestGame.RunUntil(() => TestGame.Shows("RestartButton") && TestGame.Shows("MenuButton"), "game over buttons");
 		Assert.Equal("time_number_0time_number_0", Sprite("Digit1") + Sprite("Digit2"));
 		Assert.Equal(GameController.GameState.GAME_END, GameController.m_eGameState);
 
 		int energy = Account.Energy;
-		Tap("GameWorld", "RestartGame");
+		TestGame.Tap("GameWorld", "RestartGame");
 		TestGame.RunUntil(() => m_Loaded.Contains("InGameScene") && !TestGame.Shows("Splash"), "the stage again");
 		Assert.Equal(energy - 1, Account.Energy);
 		Assert.False(TestGame.Shows("RestartButton"));
 
 		Player.Drag("Path40", "Path41");
-		Play(60);
+		TestGame.Play(60);
 		TestGame.RunUntil(() => TestGame.Shows("MenuButton"), "game over buttons");
 		Player.Tap("GameWorld", "BackToMenu", null);
 		Assert.Equal("MenuScene", m_Loaded[m_Loaded.Count - 1]);
@@ -229,7 +196,7 @@ public class InGameSceneTests
 	{
 		StartStage();
 		Player.Drag("Path40", "Path41");
-		Play(60);
+		TestGame.Play(60);
 		TestGame.RunUntil(() => TestGame.Shows("RestartButton"), "game over buttons");
 		Account.Energy = 0;
 		Player.Tap("GameWorld", "RestartGame", null);
@@ -243,18 +210,18 @@ public class InGameSceneTests
 	{
 		StartStage();
 		Player.Drag(ShortPath);
-		Play(1);
-		Tap("GameWorld", "PauseResumeGame");
+		TestGame.Play(1);
+		TestGame.Tap("GameWorld", "PauseResumeGame");
 		Assert.True(TestGame.Shows("SetControl"));
 		Vector3 omi = OmiPosition;
 		int time = TimeController.iGameTime;
-		Play(2);
+		TestGame.Play(2);
 		Assert.Equal(omi, OmiPosition);
 		Assert.Equal(time, TimeController.iGameTime);
 
-		Tap("GameWorld", "PauseResumeGame");
+		TestGame.Tap("GameWorld", "PauseResumeGame");
 		Assert.False(TestGame.Shows("SetControl"));
-		Play(2);
+		TestGame.Play(2);
 		Assert.NotEqual(omi, OmiPosition);
 		Assert.True(TimeController.iGameTime > time);
 	}

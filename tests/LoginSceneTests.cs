@@ -4,23 +4,17 @@ using Xunit;
 
 public class LoginSceneTests
 {
-	static void Tap(string objectName, string method)
-	{
-		TestGame.RunUntil(() => TestGame.Shows(objectName), objectName);
-		Player.Tap(objectName, method, null);
-	}
-
 	// Guest login from the login UI through the two guest boxes and the service agreement.
 	static void GuestLoginUntilTheAward()
 	{
 		TestGame.RunUntil(() => TestGame.Shows("LoginUI"), "login UI");
-		Tap("GameWorld", "GuestLogin");
+		TestGame.Tap("GameWorld", "GuestLogin");
 		Assert.Equal(Localization.Get("GuestLogin1"), TestGame.Text("PopUpBox(Clone)", "Message"));
-		Tap("PopUpBox(Clone)", "RightButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "RightButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "second guest box");
 		Assert.Equal(Localization.Get("GuestLogin2"), TestGame.Text("PopUpBox(Clone)", "Message"));
-		Tap("PopUpBox(Clone)", "RightButtonOnClick");
-		Tap("BigPopUpBox(Clone)", "RightButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "RightButtonOnClick");
+		TestGame.Tap("BigPopUpBox(Clone)", "RightButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent(Clone)"), "continue-days box");
 	}
 
@@ -57,7 +51,7 @@ public class LoginSceneTests
 	{
 		DataManager data = TestGame.StartScene("LoginScene", true);
 		GuestLoginUntilTheAward();
-		Tap("AdditiveLoginContent(Clone)", "ConfirmOnClick");
+		TestGame.Tap("AdditiveLoginContent(Clone)", "ConfirmOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("Start"), "start button");
 
 		Assert.Equal(data.m_UserData.m_strAccount, PlayerPrefs.GetString("FENTATRAAccount"));
@@ -75,12 +69,12 @@ public class LoginSceneTests
 	{
 		TestGame.StartScene("LoginScene", true);
 		TestGame.RunUntil(() => TestGame.Shows("LoginUI"), "login UI");
-		Tap("GameWorld", "GuestLogin");
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("GameWorld", "GuestLogin");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("BigPopUpBox(Clone)"), "service agreement");
 		Assert.True(FB.IsLoggedIn);
 		Assert.False(TestGame.Shows("LoginUI"));
-		Tap("BigPopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("BigPopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => !TestGame.Shows("BigPopUpBox(Clone)"), "agreement closed");
 		Assert.True(TestGame.Shows("LoginUI"));
 		Assert.Equal(string.Empty, PlayerPrefs.GetString("FENTATRAAccount"));
@@ -106,8 +100,8 @@ public class LoginSceneTests
 	{
 		DataManager data = TestGame.StartScene("LoginScene", true);
 		TestGame.RunUntil(() => TestGame.Shows("LoginUI"), "login UI");
-		Tap("GameWorld", "FBButtonLogin");
-		Tap("BigPopUpBox(Clone)", "RightButtonOnClick");
+		TestGame.Tap("GameWorld", "FBButtonLogin");
+		TestGame.Tap("BigPopUpBox(Clone)", "RightButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent(Clone)") || TestGame.Shows("Start"), "logged in");
 		Assert.Equal("FB", PlayerPrefs.GetString("LoginType"));
 		Assert.Equal(FB.UserId, data.m_UserData.m_strFBUserId);
@@ -131,7 +125,7 @@ public class LoginSceneTests
 		Assert.Equal(box.AwardScript[1].GetObjectPosition(), box.Shine.transform.position);
 		Assert.Equal("day_2", box.AwardScript[1].DaySprite.spriteName);
 
-		Tap("AdditiveLoginContent(Clone)", "ConfirmOnClick");
+		TestGame.Tap("AdditiveLoginContent(Clone)", "ConfirmOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("Start"), "start button");
 		Assert.False(TestGame.Shows("AdditiveLoginContent(Clone)"));
 	}
@@ -143,7 +137,7 @@ public class LoginSceneTests
 		TestGame.StartScene("LoginScene", true);
 		EngineHost.SceneLoader = name => loaded = name;
 		TestGame.RunUntil(() => TestGame.Shows("LoginUI"), "login UI");
-		Tap("GameWorld", "GoToMenuScene");
+		TestGame.Tap("GameWorld", "GoToMenuScene");
 		TestGame.RunUntil(() => loaded != null, "scene load");
 		Assert.Equal("MenuScene", loaded);
 		Assert.False(TestGame.Shows("GameWorld"));
@@ -165,10 +159,10 @@ public class LoginSceneTests
 			TestGame.Server.Start(port);
 		}
 		TestGame.Server.FailNext("get_assets.php");
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "retry box");
 		Assert.Equal(Localization.Get("UnknownErrorMsg"), TestGame.Text("PopUpBox(Clone)", "Message"));
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("LoginUI"), "login UI");
 	}
 }

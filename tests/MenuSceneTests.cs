@@ -4,12 +4,6 @@ using Xunit;
 
 public class MenuSceneTests
 {
-	static void Tap(string objectName, string method, string argument = null)
-	{
-		TestGame.RunUntil(() => TestGame.Shows(objectName), objectName);
-		Player.Tap(objectName, method, argument);
-	}
-
 	static T Find<T>(string path) where T : Component
 	{
 		string[] names = path.Split(new[] { '/' }, 2);
@@ -75,7 +69,7 @@ public class MenuSceneTests
 		TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "retry box");
 		Assert.Equal(Localization.Get("UnknownErrorMsg"), TestGame.Text("PopUpBox(Clone)", "Message"));
 		Assert.False(TestGame.Shows("Omi(Clone)"));
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("Omi(Clone)"), "the map");
 	}
 
@@ -87,7 +81,7 @@ public class MenuSceneTests
 		Transform panel = GameObject.Find("MapScrollView").transform;
 		float target = -panel.InverseTransformPoint(omi.position).x;
 		Assert.True(target < 0f);
-		Tap("GameWorld", "MapOnClick");
+		TestGame.Tap("GameWorld", "MapOnClick");
 		TestGame.RunUntil(() => !panel.GetComponent<SpringPanel>().enabled, "the map at the player");
 		Assert.Equal(target, panel.localPosition.x, 1);
 		Assert.Equal(-target, panel.GetComponent<UIPanel>().clipOffset.x, 1);
@@ -110,7 +104,7 @@ public class MenuSceneTests
 			Assert.Equal(4, data.m_UserData.m_iEnergyCount);
 			Assert.Equal("energy_icon_off", Sprite("Energy5"));
 
-			Tap("GameWorld", "EnergyRecovery", "7");
+			TestGame.Tap("GameWorld", "EnergyRecovery", "7");
 			Assert.Equal("Full", TestGame.Text("EnergyController", "TimeLabel"));
 			Assert.Equal("000007", Count("DiamondController"));
 			Assert.Equal("energy_icon_on", Sprite("Energy5"));
@@ -138,7 +132,7 @@ public class MenuSceneTests
 		TestGame.RunUntil(() => TestGame.Shows("AdditiveLoginContent(Clone)"), "the award on the map");
 		Assert.Equal(2, data.m_iContinueLoginDays);
 		Assert.Equal(account.Coins.ToString("000000"), Count("CoinController"));
-		Tap("AdditiveLoginContent(Clone)", "ConfirmOnClick");
+		TestGame.Tap("AdditiveLoginContent(Clone)", "ConfirmOnClick");
 
 		TestGame.Server.StartNewDay();
 		Player.Execute("pause");
@@ -153,20 +147,20 @@ public class MenuSceneTests
 	{
 		DataManager data = TestGame.LoginAsGuestToMenu();
 		AudioSource[] sounds = GameObject.Find("GameWorld").GetComponents<AudioSource>();
-		Tap("GameWorld", "OptionOnClick");
-		Tap("SettingBox(Clone)", "MusicButtonOffOnClick");
-		Tap("SettingBox(Clone)", "SoundButtonOffOnClick");
+		TestGame.Tap("GameWorld", "OptionOnClick");
+		TestGame.Tap("SettingBox(Clone)", "MusicButtonOffOnClick");
+		TestGame.Tap("SettingBox(Clone)", "SoundButtonOffOnClick");
 		Assert.Equal(0, PlayerPrefs.GetInt("MusicOn"));
 		Assert.Equal(0, PlayerPrefs.GetInt("SoundOn"));
 		Assert.False(sounds[0].enabled);
 		Assert.False(sounds[1].enabled);
 		Assert.False(Find<UIButton>("SettingBox(Clone)/Music/Off").isEnabled);
-		Tap("SettingBox(Clone)", "MusicButtonOnOnClick");
-		Tap("SettingBox(Clone)", "SoundButtonOnOnClick");
+		TestGame.Tap("SettingBox(Clone)", "MusicButtonOnOnClick");
+		TestGame.Tap("SettingBox(Clone)", "SoundButtonOnOnClick");
 		Assert.True(sounds[0].enabled && sounds[1].enabled);
 		Assert.Equal(1, PlayerPrefs.GetInt("MusicOn"));
 
-		Tap("SettingBox(Clone)", "CopyRightButtonOnClick");
+		TestGame.Tap("SettingBox(Clone)", "CopyRightButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("BigPopUpBox(Clone)"), "the copyright box");
 		Assert.Equal("version " + GameServer.ClientVersion, TestGame.Text("BigPopUpBox(Clone)", "CopyRight/Version"));
 		string[] languages = { "TraditionalChinese", "SimplifiedChinese", "Japanese", "English" };
@@ -175,16 +169,16 @@ public class MenuSceneTests
 		string[] music = { "音樂", "音乐", "ミュージック", "Music" };
 		for (int i = 0; i < 4; i++)
 		{
-			Tap("SettingBox(Clone)", buttons[i]);
+			TestGame.Tap("SettingBox(Clone)", buttons[i]);
 			Assert.Equal(languages[i], PlayerPrefs.GetString("LocaleLanguage"));
 			Assert.Equal(languages[i], Localization.language);
 			Assert.Equal(music[i], TestGame.Text("SettingBox(Clone)", "Music"));
 			Assert.Equal("setting" + suffixes[i], Find<UITexture>("SettingBox(Clone)/Title").mainTexture.name);
 			Assert.Equal("copyright" + suffixes[i], Find<UITexture>("BigPopUpBox(Clone)/Title").mainTexture.name);
 		}
-		Tap("BigPopUpBox(Clone)", "CenterButtonOnClick");
+		TestGame.Tap("BigPopUpBox(Clone)", "CenterButtonOnClick");
 
-		Tap("SettingBox(Clone)", "FBSDKLogin");
+		TestGame.Tap("SettingBox(Clone)", "FBSDKLogin");
 		TestGame.RunUntil(() => "FB".Equals(PlayerPrefs.GetString("LoginType")), "the bind");
 		TestGame.RunUntil(() => !TestGame.Shows("SettingBox(Clone)") && TestGame.Shows("Omi(Clone)"), "the map again");
 		Assert.Equal("FB", data.m_UserData.m_strLoginType);
@@ -197,9 +191,9 @@ public class MenuSceneTests
 	public void TheFriendButtonAsksAGuestToBindFacebook()
 	{
 		DataManager data = TestGame.LoginAsGuestToMenu();
-		Tap("GameWorld", "FriendOnClick");
+		TestGame.Tap("GameWorld", "FriendOnClick");
 		Assert.Equal(Localization.Get("FriendFBNotLoginMsg"), TestGame.Text("PopUpBox(Clone)", "Message"));
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => "FB".Equals(PlayerPrefs.GetString("LoginType")), "the bind");
 		TestGame.RunUntil(() => TestGame.Shows("Omi(Clone)"), "the map again");
 		Assert.Equal(FB.UserId, data.m_UserData.m_strFBUserId);
@@ -215,7 +209,7 @@ public class MenuSceneTests
 			account = a;
 			a.Collections.UnionWith(new[] { "CO001", "CO004", "CO005" });
 		});
-		Tap("GameWorld", "BookOnClick");
+		TestGame.Tap("GameWorld", "BookOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("BookObj5") && !TestGame.Shows("Panel"), "the book's rows");
 		Assert.False(TestGame.Shows("BookObj6"));
 		Assert.Equal("bookbutton_off", Sprite("BookObj1/Get"));
@@ -226,16 +220,16 @@ public class MenuSceneTests
 		Assert.False(Find<UIButton>("BookObj2/Item1").isEnabled);
 
 		int coins = account.Coins;
-		Tap("BookObj1", "GetButtonOnClick");
+		TestGame.Tap("BookObj1", "GetButtonOnClick");
 		TestGame.RunUntil(() => Sprite("BookObj1/Get") == "bookbutton_open", "the award taken");
 		Assert.Equal((coins + GameServer.CollectionAwardCoins).ToString("000000"), Count("CoinController"));
 		Assert.True(Find<UISprite>("CoinController/Bling1").enabled);
-		Tap("BookObj1", "GetButtonOnClick");
+		TestGame.Tap("BookObj1", "GetButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "the second claim's answer");
 		Assert.Equal("已領取", TestGame.Text("PopUpBox(Clone)", "Message"));
 		Assert.Equal(coins + GameServer.CollectionAwardCoins, account.Coins);
 
-		Tap("BookObj1", "Item2OnClick");
+		TestGame.Tap("BookObj1", "Item2OnClick");
 		Assert.Equal("Red Mushroom\nGrows in the first forest.", TestGame.Text("BookPopUp(Clone)", "Disp"));
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using Xunit;
 using APISTATE = ApiTaskHelper.APISTATE;
 

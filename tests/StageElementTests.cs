@@ -1,9 +1,6 @@
 using System;
-using System.IO;
-using System.Text;
 using UnityEngine;
 using Xunit;
-using APISTATE = ApiTaskHelper.APISTATE;
 
 /// <summary>
 /// The elements of stages 1-2 to 1-4 played in InGameScene: enemies, traps, triggers, items and the friend, the
@@ -20,30 +17,11 @@ public class StageElementTests
 
 	DataManager m_Data;
 
-	static void Post(DataManager data, string name, DataManager.DataCallbackDelegate handler, params string[] pairs)
-	{
-		Assert.Equal(APISTATE.API_STATE_SUCCESS, TestGame.Post(data, name, handler, pairs));
-	}
-
-	// What login and the map leave before a stage of area 1 (a guest with the day's award taken, the tools, the collections,
-	// the tip stages, the stages; the stage chosen and the tools the condition box brings), then InGameScene.
+	// Stage <stage> of area 1 with the tools the condition box brings; scene loads are only noted.
 	void StartStage(int stage, params string[] tools)
 	{
-		EngineHost.Reset();
-		m_Data = TestGame.NewDataManager();
-		Post(m_Data, "guest_login.php", m_Data.onLoginDone, "app_id", m_Data.m_strAppId, "platform", "android", "language", "en");
-		Post(m_Data, "get_continue_days.php", m_Data.onContinueDaysDone);
-		Post(m_Data, "get_tools.php", m_Data.onToolsDataDone);
-		Post(m_Data, "get_collections.php", m_Data.onCollectionsDone);
-		Post(m_Data, "get_stages.php", m_Data.onGetStagesDataDone, "area", "1");
-		m_Data.LoadTipStageData(File.ReadAllText(Path.Combine(Application.dataPath, "EditorAsset/File/TipStages.txt")));
-		m_Data.m_iAreaId = 1;
-		m_Data.m_iStageId = stage;
-		m_Data.m_BringTools.Clear();
-		m_Data.m_BringTools.AddRange(tools);
 		EngineHost.SceneLoader = name => { };
-		Player.LoadScene("InGameScene");
-		TestGame.RunUntil(() => !TestGame.Shows("Splash"), "stage prepared");
+		m_Data = TestGame.StartStage(stage, tools);
 	}
 
 	// A stage element by the id its stage file gives it.
@@ -92,22 +70,13 @@ public class StageElementTests
 		get { return GameObject.Find("Omi").GetComponent<SkeletonAnimation>().AnimationName; }
 	}
 
-	static void Play(float seconds)
-	{
-		for (int i = 0; i < seconds / EngineHost.FrameTime; i++)
-		{
-			EngineHost.Frame();
-		}
-		Assert.Empty(EngineHost.Exceptions);
-	}
-
 	[Fact]
 	public void EnemiesWalkTheirRoutesAndMeetingOneEndsTheStage()
 	{
 		StartStage(3);
 		GameObject enemy = Element("E1");
 		TestGame.RunUntil(() => enemy.transform.localPosition == Cell("Path44"), "the enemy at its route's end");
-		Play(0.5f);
+		TestGame.Play(0.5f);
 		Assert.True(enemy.transform.localPosition.x < Cell("Path44").x);
 		Assert.Equal("walk_right", Anim(enemy));
 		Assert.Equal(-180f, enemy.transform.localEulerAngles.y);
@@ -147,7 +116,7 @@ public class StageElementTests
 		Assert.False(Element("Bridge").activeSelf);
 		Assert.False(Element("Chest").activeSelf);
 		Assert.False(Element("T1").GetComponent<BoxCollider>().enabled);
-		Play(2);
+		TestGame.Play(2);
 		Assert.Equal(Cell("Path60"), Element("E1").transform.localPosition);
 
 		Player.Drag("Path20", "Path21", "Path22", "Path23", "Path24", "Path25", "Path26", "Path27", "Path37", "Path47", "Path46",
@@ -158,7 +127,7 @@ public class StageElementTests
 
 		TestGame.RunUntil(() => Element("Chest").activeSelf, "Omi bumping into the bell");
 		Assert.True(Element("T1").GetComponent<BoxCollider>().enabled);
-		Play(1.2f);
+		TestGame.Play(1.2f);
 		Assert.Equal(GameObject.Find("Path77").transform.position, Element("Cloud").transform.position);
 		Assert.NotEqual(Cell("Path60"), Element("E1").transform.localPosition);
 
@@ -219,7 +188,7 @@ public class StageElementTests
 		Player.Tap("ef004(Clone)#2", "Ef004OnClick", null);
 		Player.Tap("ef001(Clone)", "Ef001OnClick", null);
 		int time = TimeController.iGameTime;
-		Play(2);
+		TestGame.Play(2);
 		Assert.Equal(time, TimeController.iGameTime);
 		Assert.Equal("dead", Anim(Element("E1")));
 		Assert.False(GameObject.Find("ef001(Clone)").transform.FindChild("Button").GetComponent<UIButton>().isEnabled);

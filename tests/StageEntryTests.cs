@@ -10,12 +10,6 @@ public class StageEntryTests
 {
 	const string Box = "PassConditionPopUp(Clone)";
 
-	static void Tap(string objectName, string method)
-	{
-		TestGame.RunUntil(() => TestGame.Shows(objectName), objectName);
-		Player.Tap(objectName, method, null);
-	}
-
 	static string Sprite(string path)
 	{
 		return GameObject.Find(Box).transform.FindChild(path).GetComponent<UISprite>().spriteName;
@@ -33,7 +27,7 @@ public class StageEntryTests
 
 	static void TapStage1()
 	{
-		Tap("Spot1", "StageOnClick");
+		TestGame.Tap("Spot1", "StageOnClick");
 		TestGame.RunUntil(() => TestGame.Shows(Box) && !GameObject.Find("Loading").transform.FindChild("Panel").gameObject.activeSelf, "the condition box");
 	}
 
@@ -64,7 +58,7 @@ public class StageEntryTests
 		Assert.NotNull(GameObject.Find(Box).transform.FindChild("Tool3/Bg/ef003(Clone)"));
 		Assert.False(TestGame.Shows("TipMsgBox(Clone)"));
 
-		Tap(Box, "CloseButton");
+		TestGame.Tap(Box, "CloseButton");
 		TestGame.RunUntil(() => !TestGame.Shows(Box), "the box closed");
 	}
 
@@ -74,9 +68,9 @@ public class StageEntryTests
 		GameServer.Account account = null;
 		DataManager data = OpenStage1(a => account = a);
 		int coins = account.Coins;
-		Tap("Buy1", "OnClick");
+		TestGame.Tap("Buy1", "OnClick");
 		Assert.True(TestGame.Shows("Cancel1"));
-		Tap(Box, "StartButtonOnClick");
+		TestGame.Tap(Box, "StartButtonOnClick");
 		RunUntilInGame();
 		Assert.Equal(coins - 100, account.Coins);
 		Assert.Equal(account.Coins, data.m_UserData.m_iGoldCount);
@@ -88,22 +82,22 @@ public class StageEntryTests
 	public void ToolsBeyondTheCoinsOrTheTwoAllowedAreRefusedAndACancelledOneIsNotBought()
 	{
 		OpenStage1(a => a.Coins = 120);
-		Tap("Buy2", "OnClick");
+		TestGame.Tap("Buy2", "OnClick");
 		Assert.Equal(Localization.Get("CoinLess"), TestGame.Text("PopUpBox(Clone)", "Message"));
-		Tap("PopUpBox(Clone)", "CenterButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "CenterButtonOnClick");
 		Assert.False(TestGame.Shows("Cancel2"));
 
 		GameServer.Account account = null;
 		DataManager data = OpenStage1(a => account = a);
-		Tap("Buy1", "OnClick");
-		Tap("Buy2", "OnClick");
-		Tap("Buy3", "OnClick");
+		TestGame.Tap("Buy1", "OnClick");
+		TestGame.Tap("Buy2", "OnClick");
+		TestGame.Tap("Buy3", "OnClick");
 		Assert.Equal(Localization.Get("BringToolOver"), TestGame.Text("PopUpBox(Clone)", "Message"));
-		Tap("PopUpBox(Clone)", "CenterButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "CenterButtonOnClick");
 		Assert.False(TestGame.Shows("Cancel3"));
-		Tap("Cancel1", "OnClick");
-		Tap("Buy3", "OnClick");
-		Tap(Box, "StartButtonOnClick");
+		TestGame.Tap("Cancel1", "OnClick");
+		TestGame.Tap("Buy3", "OnClick");
+		TestGame.Tap(Box, "StartButtonOnClick");
 		RunUntilInGame();
 		Assert.Equal(new[] { "ef002", "ef003" }, data.m_BringTools.ToArray());
 		Assert.False(account.Tools.ContainsKey("ef001"));
@@ -118,8 +112,8 @@ public class StageEntryTests
 		TestGame.RunUntil(() => Message().StartsWith("Tools help you"), "the tool step");
 		Assert.True(TestGame.Shows("TipHand"));
 		// the tool step waits for the tap; neither closing nor starting works during the tips
-		Tap(Box, "CloseButton");
-		Tap(Box, "StartButtonOnClick");
+		TestGame.Tap(Box, "CloseButton");
+		TestGame.Tap(Box, "StartButtonOnClick");
 		for (int i = 0; i < 90; i++)
 		{
 			EngineHost.Frame();
@@ -127,7 +121,7 @@ public class StageEntryTests
 		Assert.StartsWith("Tools help you", Message());
 		Assert.Equal(5, account.Energy);
 
-		Tap("Buy1", "OnClick");
+		TestGame.Tap("Buy1", "OnClick");
 		Assert.Equal("Now let's go!", Message());
 		Assert.False(GameObject.Find("Cancel1").GetComponent<UIButton>().isEnabled);
 		RunUntilInGame();
@@ -146,7 +140,7 @@ public class StageEntryTests
 	{
 		GameServer.Account account = null;
 		DataManager data = OpenStage1(a => account = a);
-		Tap(Box, "StartButtonOnClick");
+		TestGame.Tap(Box, "StartButtonOnClick");
 		RunUntilInGame();
 		Assert.Equal(4, account.Energy);
 		Assert.Equal(4, data.m_UserData.m_iEnergyCount);
@@ -158,18 +152,18 @@ public class StageEntryTests
 	public void WithoutEnergyTheBoxOffersTheEnergyStoreAndAFailedAnswerIsAskedAgain()
 	{
 		OpenStage1(a => a.Energy = 0);
-		Tap(Box, "StartButtonOnClick");
+		TestGame.Tap(Box, "StartButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "the energy box");
 		Assert.Equal(Localization.Get("MsgBoxLessEnergy"), TestGame.Text("PopUpBox(Clone)", "Message"));
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => GameObject.FindGameObjectWithTag("EnergyStore") != null, "the energy store");
 		Assert.False(TestGame.Shows("PathCollector"));
 
 		OpenStage1(a => TestGame.Server.FailNext("minus_energy.php"));
-		Tap(Box, "StartButtonOnClick");
+		TestGame.Tap(Box, "StartButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("PopUpBox(Clone)"), "the retry box");
 		Assert.Equal(Localization.Get("UnknownErrorMsg"), TestGame.Text("PopUpBox(Clone)", "Message"));
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		RunUntilInGame();
 	}
 }

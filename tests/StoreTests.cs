@@ -8,12 +8,6 @@ using Xunit;
 /// </summary>
 public class StoreTests
 {
-	static void Tap(string objectName, string method, string argument = null)
-	{
-		TestGame.RunUntil(() => Player.Find(objectName) != null, objectName);
-		Player.Tap(objectName, method, argument);
-	}
-
 	static bool Loaded()
 	{
 		GameObject loading = GameObject.Find("Loading");
@@ -57,7 +51,7 @@ public class StoreTests
 	// The energy store opened from the map's energy, its price shown.
 	static void OpenEnergyStore()
 	{
-		Tap("EnergyController", "GoToEnergyStore");
+		TestGame.Tap("EnergyController", "GoToEnergyStore");
 		TestGame.RunUntil(() => TestGame.Shows("Number(Clone)") && Loaded(), "energy store");
 	}
 
@@ -66,15 +60,15 @@ public class StoreTests
 	{
 		GameServer.Account account = null;
 		TestGame.LoginAsGuestToMenu(a => { account = a; a.Coins = 100; a.Diamonds = 30; });
-		Tap("CoinController", "GoToCoinStore");
+		TestGame.Tap("CoinController", "GoToCoinStore");
 		Assert.Equal(3, Rows("StoreObj(Clone)"));
 		Assert.Equal("buy_gold_en", Title());
 		Assert.Equal(new[] { "list_icon_gold02", "1200", "+100", "10" }, new[] { Player.Find("StoreObj(Clone)#2").transform.FindChild("Icon").GetComponent<UISprite>().spriteName,
 			Text("StoreObj(Clone)#2", "Count"), Text("StoreObj(Clone)#2", "Bonus"), Text("StoreObj(Clone)#2", "Price") });
 
-		Tap("StoreObj(Clone)#2", "OnClick");
+		TestGame.Tap("StoreObj(Clone)#2", "OnClick");
 		Assert.Equal(string.Format(Localization.Get("MsgBoxBuyCoin"), 10, 1300), Message());
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => Says(string.Format(Localization.Get("BuyXCoinSuccess"), 1300)), "bought");
 		Assert.Equal(new[] { 1400, 20 }, new[] { account.Coins, account.Diamonds });
 		Assert.Equal(new[] { "001400", "000020" }, new[] { Count("CoinController"), Count("DiamondController") });
@@ -85,13 +79,13 @@ public class StoreTests
 	{
 		GameServer.Account account = null;
 		TestGame.LoginAsGuestToMenu(a => { account = a; a.Coins = 100; a.Diamonds = 15; });
-		Tap("CoinController", "GoToCoinStore");
+		TestGame.Tap("CoinController", "GoToCoinStore");
 		Rows("StoreObj(Clone)");
-		Tap("StoreObj(Clone)#3", "OnClick");
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("StoreObj(Clone)#3", "OnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => Loaded() && Says(Localization.Get("MsgBoxLessDiamond")), "less diamond box");
 		Assert.Equal(new[] { 100, 15 }, new[] { account.Coins, account.Diamonds });
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("PopUpStore(Clone)") && Title() == "buy_diamond_en", "the diamond store");
 	}
 
@@ -102,11 +96,11 @@ public class StoreTests
 		GameServer.Account account = null;
 		TestGame.LoginAsGuestToMenu(a => account = a);
 		int diamonds = account.Diamonds;
-		Tap("DiamondController", "GoToDiamondStore");
+		TestGame.Tap("DiamondController", "GoToDiamondStore");
 		Assert.Equal(3, Rows("StoreObj(Clone)"));
 		Assert.Equal("buy_diamond_en", Title());
 		Assert.Equal(new[] { "55", "+5", "4.99" }, new[] { Text("StoreObj(Clone)#2", "Count"), Text("StoreObj(Clone)#2", "Bonus"), Text("StoreObj(Clone)#2", "Price") });
-		Tap("StoreObj(Clone)#2", "OnClick");
+		TestGame.Tap("StoreObj(Clone)#2", "OnClick");
 		Assert.Contains("Billing Unavailable", Message());
 		TestGame.RunUntil(Loaded, "loading hidden");
 		Assert.Equal(diamonds, account.Diamonds);
@@ -120,15 +114,15 @@ public class StoreTests
 		GoogleIAB.LeavePurchaseForTest("diamond_s");
 		GameServer.Account account = null;
 		TestGame.LoginAsGuestToMenu(a => { account = a; a.Diamonds = 0; });
-		Tap("DiamondController", "GoToDiamondStore");
+		TestGame.Tap("DiamondController", "GoToDiamondStore");
 		Rows("StoreObj(Clone)");
 		Assert.Equal(Localization.Get("HandlLastShopList"), Message());
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => Says(Localization.Get("HandleLastShopListSuccess")), "recovered");
 		Assert.Equal(10, account.Diamonds);
-		Tap("PopUpBox(Clone)", "CenterButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "CenterButtonOnClick");
 
-		Tap("StoreObj(Clone)#3", "OnClick");
+		TestGame.Tap("StoreObj(Clone)#3", "OnClick");
 		TestGame.RunUntil(() => Says(Localization.Get("BuyDiamondSuccess")), "bought");
 		Assert.Equal(150, account.Diamonds);
 		Assert.Equal("000150", Count("DiamondController"));
@@ -141,10 +135,10 @@ public class StoreTests
 	{
 		GameServer.Account account = null;
 		TestGame.LoginAsGuestToMenu(a => { account = a; a.Energy = 3; a.EnergyClock = DateTime.UtcNow; });
-		Tap("GameWorld", "FriendOnClick");
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("GameWorld", "FriendOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => "FB".Equals(PlayerPrefs.GetString("LoginType")) && TestGame.Shows("Omi(Clone)") && Loaded(), "bound to Facebook");
-		Tap("GameWorld", "FriendOnClick");
+		TestGame.Tap("GameWorld", "FriendOnClick");
 		Assert.Equal(4, Rows("FriendObj(Clone)"));
 		Assert.Equal(new[] { "Amy", "Stage 1-3", "place_01", "gift_get" }, new[] { Text("FriendObj(Clone)#1", "Name"), Text("FriendObj(Clone)#1", "Stage"),
 			Player.Find("FriendObj(Clone)#1").transform.FindChild("RankNum1").GetComponent<UISprite>().spriteName,
@@ -153,10 +147,10 @@ public class StoreTests
 		string[] answers = { "GainEnergyFromFriend", "SendEnergyToFriend", "HelpEnergy", "SendRequestToFriend" };
 		for (int i = 1; i <= 4; i++)
 		{
-			Tap("FriendObj(Clone)#" + i, "ButtonOnClick");
+			TestGame.Tap("FriendObj(Clone)#" + i, "ButtonOnClick");
 			Assert.Equal(Localization.Get(answers[i - 1]), Message());
 			Assert.False(Player.Find("FriendObj(Clone)#" + i).transform.FindChild("ImageButton").GetComponent<UIButton>().isEnabled);
-			Tap("PopUpBox(Clone)", "CenterButtonOnClick");
+			TestGame.Tap("PopUpBox(Clone)", "CenterButtonOnClick");
 		}
 		Assert.Equal(4, account.Energy);
 		Assert.Equal(new[] { "energy_icon_on", "energy_icon_off" }, new[] { GameObject.Find("Energy4").GetComponent<UISprite>().spriteName, GameObject.Find("Energy5").GetComponent<UISprite>().spriteName });
@@ -169,12 +163,12 @@ public class StoreTests
 		GameServer.Account account = null;
 		TestGame.LoginAsGuestToMenu(a => { account = a; a.Energy = 2; a.EnergyClock = DateTime.UtcNow; });
 		OpenEnergyStore();
-		Tap("EnergyStore(Clone)", "RequestFromFriend");
+		TestGame.Tap("EnergyStore(Clone)", "RequestFromFriend");
 		Rows("FriendObj(Clone)");
 		account.FriendActions[102] = -1;
-		Tap("FriendObj(Clone)#2", "ButtonOnClick");
+		TestGame.Tap("FriendObj(Clone)#2", "ButtonOnClick");
 		Assert.Equal(Localization.Get("UnknownErrorMsg"), Message());
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => Loaded() && Player.Find("FriendObj(Clone)#2") != null
 			&& !Player.Find("FriendObj(Clone)#2").transform.FindChild("ImageButton").GetComponent<UIButton>().isEnabled, "the list again");
 	}
@@ -191,9 +185,9 @@ public class StoreTests
 		Assert.Equal("energy_letter_no", GameObject.Find("EnergyStore(Clone)").transform.FindChild("Energy3").GetComponent<UISprite>().spriteName);
 		Assert.Equal("buy_number_6", GameObject.Find("EnergyStore(Clone)").transform.FindChild("Price/Number(Clone)").GetComponent<UISprite>().spriteName);
 
-		Tap("EnergyStore(Clone)", "Buy");
+		TestGame.Tap("EnergyStore(Clone)", "Buy");
 		Assert.Equal(string.Format(Localization.Get("MsgBoxRecoverEnergy"), 6), Message());
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => !TestGame.Shows("EnergyStore(Clone)") && Loaded(), "bought");
 		Assert.Equal(new[] { 5, 14 }, new[] { account.Energy, account.Diamonds });
 		Assert.Equal("000014", Count("DiamondController"));
@@ -206,16 +200,16 @@ public class StoreTests
 		GameServer.Account account = null;
 		TestGame.LoginAsGuestToMenu(a => { account = a; a.Energy = 1; a.EnergyClock = DateTime.UtcNow; a.Diamonds = 3; });
 		OpenEnergyStore();
-		Tap("EnergyStore(Clone)", "Buy");
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("EnergyStore(Clone)", "Buy");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => Loaded() && Says(Localization.Get("MsgBoxLessDiamond")), "less diamond box");
 		Assert.Equal(new[] { 1, 3 }, new[] { account.Energy, account.Diamonds });
-		Tap("PopUpBox(Clone)", "LeftButtonOnClick");
+		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => TestGame.Shows("PopUpStore(Clone)") && Title() == "buy_diamond_en" && !TestGame.Shows("EnergyStore(Clone)"), "the diamond store");
-		Tap("PopUpStore(Clone)", "CloseButton");
+		TestGame.Tap("PopUpStore(Clone)", "CloseButton");
 
 		OpenEnergyStore();
-		Tap("EnergyStore(Clone)", "RequestFromFriend");
+		TestGame.Tap("EnergyStore(Clone)", "RequestFromFriend");
 		Assert.Equal(4, Rows("FriendObj(Clone)"));
 		Assert.Equal("friend", Title());
 		Assert.False(TestGame.Shows("EnergyStore(Clone)"));

@@ -63,6 +63,12 @@ public static class TestGame
 			Server.Url + name, form.ToString(), (state, text) => done(state), handler));
 	}
 
+	/// <summary>Post, answered with success.</summary>
+	public static void PostOk(DataManager data, string name, DataManager.DataCallbackDelegate handler, params string[] pairs)
+	{
+		Assert.Equal(ApiTaskHelper.APISTATE.API_STATE_SUCCESS, Post(data, name, handler, pairs));
+	}
+
 	/// <summary>Waits for a callback that the game's worker thread makes.</summary>
 	public static T Wait<T>(Action<Action<T>> start)
 	{
@@ -108,6 +114,48 @@ public static class TestGame
 			Thread.Sleep(2);
 		}
 		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	/// <summary>A tap once the object shows, as the player sends it ("<name>#<n>" for the n-th of a name).</summary>
+	public static void Tap(string objectName, string method, string argument = null)
+	{
+		RunUntil(() => Player.Find(objectName) != null, objectName);
+		Player.Tap(objectName, method, argument);
+	}
+
+	/// <summary>Game time passing (frames without waiting on the clock).</summary>
+	public static void Play(float seconds)
+	{
+		for (int i = 0; i < seconds / EngineHost.FrameTime; i++)
+		{
+			EngineHost.Frame();
+		}
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	/// <summary>
+	/// What login and the map leave before a stage of area 1 (a guest with the day's award taken, the tools, the
+	/// collections, the tip stages and the stages loaded; the stage chosen and the tools the condition box brings),
+	/// then InGameScene prepared.
+	/// </summary>
+	public static DataManager StartStage(int stage, params string[] tools)
+	{
+		EngineHost.Reset();
+		DataManager data = NewDataManager();
+		PostOk(data, "guest_login.php", data.onLoginDone, "app_id", data.m_strAppId, "platform", "android", "language", "en");
+		PostOk(data, "get_continue_days.php", data.onContinueDaysDone);
+		PostOk(data, "get_tools.php", data.onToolsDataDone);
+		PostOk(data, "get_collections.php", data.onCollectionsDone);
+		PostOk(data, "get_stages.php", data.onGetStagesDataDone, "area", "1");
+		PostOk(data, "get_stages.php", data.onGetStagesDataDone, "area", "2");
+		data.LoadTipStageData(File.ReadAllText(Path.Combine(Application.dataPath, "EditorAsset/File/TipStages.txt")));
+		data.m_iAreaId = 1;
+		data.m_iStageId = stage;
+		data.m_BringTools.Clear();
+		data.m_BringTools.AddRange(tools);
+		Player.LoadScene("InGameScene");
+		RunUntil(() => !Shows("Splash"), "stage prepared");
+		return data;
 	}
 
 	public static bool Shows(string name)
