@@ -21,18 +21,14 @@ public partial class GameServer
 
 	public int Port { get; private set; }
 	public string Url { get { return "http://127.0.0.1:" + Port + "/"; } }
-	public bool IsRunning { get { return m_Listener != null; } }
 
 	// The newest app version that get_assets.php announces ("appver"); newer than the client's = "needs update".
 	public string NewestAppVersion { get; set; }
 	// Seconds for one energy point to come back.
 	public int EnergyRecoverSeconds { get; set; }
-	// Print each request and answer on the console.
-	public bool LogToConsole { get; set; }
 
 	readonly object m_Lock = new object();
 	readonly Dictionary<string, int> m_FailNext = new Dictionary<string, int>();
-	readonly HashSet<string> m_Failing = new HashSet<string>();
 	HttpListener m_Listener;
 	Thread m_Thread;
 
@@ -40,7 +36,6 @@ public partial class GameServer
 	{
 		NewestAppVersion = ClientVersion;
 		EnergyRecoverSeconds = 1800;
-		LogToConsole = true;
 		LoadData();
 	}
 
@@ -101,25 +96,6 @@ public partial class GameServer
 			int n;
 			m_FailNext.TryGetValue(name, out n);
 			m_FailNext[name] = n + 1;
-		}
-	}
-
-	// Every request to this endpoint answers {"status":"fail"} until switched off again.
-	public void SetFailing(string endpoint, bool failing)
-	{
-		lock (m_Lock)
-		{
-			if (failing) m_Failing.Add(EndpointName(endpoint));
-			else m_Failing.Remove(EndpointName(endpoint));
-		}
-	}
-
-	public void ClearFailures()
-	{
-		lock (m_Lock)
-		{
-			m_FailNext.Clear();
-			m_Failing.Clear();
 		}
 	}
 
@@ -210,11 +186,7 @@ public partial class GameServer
 			JObject answer;
 			string name = EndpointName(path);
 			int n;
-			if (m_Failing.Contains(name))
-			{
-				answer = Fail();
-			}
-			else if (m_FailNext.TryGetValue(name, out n) && n > 0)
+			if (m_FailNext.TryGetValue(name, out n) && n > 0)
 			{
 				m_FailNext[name] = n - 1;
 				answer = Fail();
@@ -268,10 +240,7 @@ public partial class GameServer
 
 	void Log(string message)
 	{
-		if (LogToConsole)
-		{
-			Console.WriteLine("[GameServer] " + message);
-		}
+		Console.WriteLine("[GameServer] " + message);
 	}
 
 	// The zip that get_assets.php lists: the files of <Application.dataPath>/EditorAsset/File, made anew
