@@ -60,11 +60,5 @@ namespace UnityEngine
 				File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values));
 			}
 		}
-
-		// Host's part: forget what was read, so that the file is read again (not Unity API).
-		public static void Reload()
-		{
-			lock (typeof(PlayerPrefs)) { m_Values = null; }
-		}
 	}
 }

@@ -81,8 +81,6 @@ namespace UnityEngine
 
 	public sealed class AssetBundle : Object
 	{
-		string m_Path;
-
 		// The bundle file at a path, or null when there is none.
 		public static AssetBundle CreateFromFile(string path)
 		{
@@ -91,7 +89,6 @@ namespace UnityEngine
 				return null;
 			}
 			AssetBundle bundle = new AssetBundle();
-			bundle.m_Path = path;
 			bundle.name = Path.GetFileName(path);
 			return bundle;
 		}
