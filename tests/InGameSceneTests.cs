@@ -147,6 +147,24 @@ public class InGameSceneTests
 	}
 
 	[Fact]
+	public void ALongerPathPassesWithTwoStarsSavedAndShownOnTheMap()
+	{
+		StartStage();
+		Player.Drag("Path40", "Path30", "Path20", "Path10", "Path11", "Path21", "Path31", "Path32", "Path22", "Path12", "Path13",
+			"Path23", "Path33", "Path34", "Path35", "Path45", "Path46", "Path47");
+		TestGame.RunUntil(() => TestGame.Shows("Bottom"), "the result box's buttons");
+		Assert.True(TestGame.Shows("TimeGood") && !TestGame.Shows("PathGood"));
+		Assert.Equal(2, Account.Evaluations["1-1"]);
+
+		EngineHost.SceneLoader = Player.LoadScene;
+		TestGame.Tap("ResultPopUp(Clone)", "GoToMap");
+		TestGame.RunUntil(() => TestGame.Shows("EnergyController") && !GameObject.Find("Loading").transform.FindChild("Panel").gameObject.activeSelf, "the map");
+		Transform spot = GameObject.Find("MapBG1(Clone)").transform.FindChild("Spot1");
+		Assert.Equal("map_starmap_starmap_star_no", spot.FindChild("Star1").GetComponent<UISprite>().spriteName
+			+ spot.FindChild("Star2").GetComponent<UISprite>().spriteName + spot.FindChild("Star3").GetComponent<UISprite>().spriteName);
+	}
+
+	[Fact]
 	public void TooSlowIsNotAPassAndSavesNothing()
 	{
 		StartStage();

@@ -87,12 +87,25 @@ public class LoginSceneTests
 		GuestLoginUntilTheAward();
 		string account = PlayerPrefs.GetString("FENTATRAAccount");
 
-		DataManager data = TestGame.StartScene("LoginScene", false);
-		TestGame.RunUntil(() => TestGame.Shows("Start"), "start button");
-		Assert.Equal(account, data.m_UserData.m_strAccount);
-		Assert.False(string.IsNullOrEmpty(data.m_strFENTATRAToken));
-		Assert.False(TestGame.Shows("LoginUI"));
-		Assert.False(TestGame.Shows("AdditiveLoginContent(Clone)"));
+		// the next start's server stand-in, on the same port, over the accounts that the first one saved
+		int port = TestGame.Server.Port;
+		TestGame.Server.Stop();
+		GameServer next = new GameServer();
+		next.Start(port);
+		try
+		{
+			DataManager data = TestGame.StartScene("LoginScene", false);
+			TestGame.RunUntil(() => TestGame.Shows("Start"), "start button");
+			Assert.Equal(account, data.m_UserData.m_strAccount);
+			Assert.Equal(account, next.FindAccount(data.m_strFENTATRAToken).Name);
+			Assert.False(TestGame.Shows("LoginUI"));
+			Assert.False(TestGame.Shows("AdditiveLoginContent(Clone)"));
+		}
+		finally
+		{
+			next.Stop();
+			TestGame.Server.Start(port);
+		}
 	}
 
 	[Fact]

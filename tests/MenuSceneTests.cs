@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -28,6 +29,7 @@ public class MenuSceneTests
 		TestGame.LoginAsGuestToMenu(a =>
 		{
 			account = a;
+			a.FbId = "fb-token-bound";
 			a.Energy = 3;
 			a.EnergyClock = DateTime.UtcNow;
 			a.CurStage = 2;
@@ -46,6 +48,7 @@ public class MenuSceneTests
 		Assert.Equal(new[] { "map_star", "map_star", "map_star" }, new[] { Sprite("MapBG1(Clone)/Spot1/Star1"), Sprite("MapBG1(Clone)/Spot1/Star2"), Sprite("MapBG1(Clone)/Spot1/Star3") });
 		Assert.Equal(new[] { "map_star", "map_star_no", "map_star_no" }, new[] { Sprite("MapBG1(Clone)/Spot2/Star1"), Sprite("MapBG1(Clone)/Spot2/Star2"), Sprite("MapBG1(Clone)/Spot2/Star3") });
 		Assert.Equal("map_point_green", Sprite("MapBG1(Clone)/Spot3/Point"));
+		Assert.Equal("map_num_-", Sprite("MapBG1(Clone)/Spot1/Name/Number"));
 		Assert.Equal("Omi(Clone)", GameObject.FindGameObjectWithTag("Player").name);
 		Assert.Equal("User", GameObject.FindGameObjectWithTag("Player").transform.parent.name);
 		Assert.Equal("Spot3", GameObject.FindGameObjectWithTag("Player").transform.parent.parent.name);
@@ -55,11 +58,35 @@ public class MenuSceneTests
 		Assert.Equal("map_boss_1", Find<UITexture>("MapBG1(Clone)/Spot5/Boss").mainTexture.name);
 		Assert.Equal("map_2", Find<UITexture>("MapBG2(Clone)/BG").mainTexture.name);
 
-		// Amy is on the player's open stage 1-3, Ben on 1-2, Dan on 2-1; a guest sees no pictures
+		// with Facebook bound: Amy is on the player's open stage 1-3, Ben on 1-2, Dan on 2-1; not signed in here, no pictures
 		Assert.Equal("map_photo2", Sprite("MapBG1(Clone)/Spot3/FriendProgress(Clone)/Frame"));
 		Assert.Equal("map_photo1", Sprite("MapBG1(Clone)/Spot2/FriendProgress(Clone)/Frame"));
 		Assert.NotNull(GameObject.Find("MapBG2(Clone)").transform.FindChild("Spot1/FriendProgress(Clone)"));
 		Assert.Null(Find<UITexture>("MapBG1(Clone)/Spot3/FriendProgress(Clone)/Photo").mainTexture);
+	}
+
+	[Fact]
+	public void TheBoxesPlayTheirSoundAndTheFirstMapSendsTheLoginToAnalytics()
+	{
+		PlayerPrefs.SetInt("HaveSendLogin", 0);
+		PlayerPrefs.SetInt("SoundOn", 1);
+		TextWriter console = Console.Out;
+		StringWriter printed = new StringWriter();
+		Console.SetOut(printed);
+		try
+		{
+			TestGame.LoginAsGuestToMenu();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		foreach (string box in new[] { "PopUpBox(Clone)", "BigPopUpBox(Clone)", "AdditiveLoginContent(Clone)" })
+		{
+			Assert.Contains("[audio] play (no clip) on " + box, printed.ToString());
+		}
+		Assert.Contains("GoogleAnalytics event 登入 訪客帳號", printed.ToString());
+		Assert.Equal(1, PlayerPrefs.GetInt("HaveSendLogin"));
 	}
 
 	[Fact]
@@ -191,11 +218,12 @@ public class MenuSceneTests
 	public void TheFriendButtonAsksAGuestToBindFacebook()
 	{
 		DataManager data = TestGame.LoginAsGuestToMenu();
+		Assert.False(TestGame.Shows("FriendProgress(Clone)"));
 		TestGame.Tap("GameWorld", "FriendOnClick");
 		Assert.Equal(Localization.Get("FriendFBNotLoginMsg"), TestGame.Text("PopUpBox(Clone)", "Message"));
 		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => "FB".Equals(PlayerPrefs.GetString("LoginType")), "the bind");
-		TestGame.RunUntil(() => TestGame.Shows("Omi(Clone)"), "the map again");
+		TestGame.RunUntil(() => TestGame.Shows("FriendProgress(Clone)"), "the friends on the map");
 		Assert.Equal(FB.UserId, data.m_UserData.m_strFBUserId);
 		Assert.Equal("fb", TestGame.Server.FindAccount(data.m_strFENTATRAToken).LoginType);
 	}

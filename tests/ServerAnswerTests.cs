@@ -40,6 +40,7 @@ public class ServerAnswerTests
 	public void MapAnswersFillStagesEvaluationsUserAndFriendsProgress()
 	{
 		GuestLogin();
+		TestGame.Server.FindAccount(m_Data.m_strFENTATRAToken).FbId = "fb-token-bound";
 		Assert.Equal(APISTATE.API_STATE_SUCCESS, Post("get_stages.php", m_Data.onGetStagesDataDone, "area", "1"));
 		Assert.Equal(APISTATE.API_STATE_SUCCESS, Post("get_stages.php", m_Data.onGetStagesDataDone, "area", "2"));
 		Assert.Equal(2, m_Data.m_Stages.Count);
@@ -63,6 +64,7 @@ public class ServerAnswerTests
 	public void ListAnswersFillTheirCollections()
 	{
 		GuestLogin();
+		TestGame.Server.FindAccount(m_Data.m_strFENTATRAToken).FbId = "fb-token-bound";
 		Assert.Equal(APISTATE.API_STATE_SUCCESS, Post("get_tools.php", m_Data.onToolsDataDone));
 		Assert.Equal(5, m_Data.m_ToolData.Count);
 		Assert.True(m_Data.m_ToolData["ef001"].m_iFee > 0);

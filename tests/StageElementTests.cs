@@ -181,12 +181,15 @@ public class StageElementTests
 	[Fact]
 	public void EachToolBroughtIsUsedInPlayAndHasItsEffect()
 	{
-		// Time stop and poison (the bar's, the second ef004 after the one on Path21): the clock stands, the enemy in
-		// the way dies.
+		// Time stop and poison, tapped on their buttons in the bar (the one on Path21 has none): the clock stands, the
+		// enemy in the way dies; a used tool's second tap does nothing.
 		StartStage(3, "ef001", "ef004");
 		Player.Drag(EnemyLane);
-		Player.Tap("ef004(Clone)#2", "Ef004OnClick", null);
-		Player.Tap("ef001(Clone)", "Ef001OnClick", null);
+		Player.Tap("Button#2", "OnClick", null);
+		Player.Tap("Button#2", "OnClick", null);
+		Assert.NotNull(Player.Find("Poison(Clone)#1"));
+		Assert.Null(Player.Find("Poison(Clone)#2"));
+		Player.Tap("Button#1", "OnClick", null);
 		int time = TimeController.iGameTime;
 		TestGame.Play(2);
 		Assert.Equal(time, TimeController.iGameTime);
@@ -199,10 +202,10 @@ public class StageElementTests
 		// Disguise and jump: Omi jumps, and walks past the enemy as one of them.
 		StartStage(3, "ef002", "ef005");
 		Player.Drag(EnemyLane);
-		Player.Tap("ef002(Clone)", "Ef002OnClick", null);
+		Player.Tap("Button#1", "OnClick", null);
 		Assert.True(TestGame.Shows("Enemy1Image(Clone)"));
 		Assert.False(GameObject.Find("Omi").GetComponent<MeshRenderer>().enabled);
-		Player.Tap("ef005(Clone)", "Ef005OnClick", null);
+		Player.Tap("Button#2", "OnClick", null);
 		Assert.True(Omi.IsJump);
 		TestGame.RunUntil(() => !Omi.IsJump, "Omi landing");
 		TestGame.RunUntil(() => TestGame.Shows("Bottom"), "the result box");
@@ -211,7 +214,7 @@ public class StageElementTests
 		// Transport: Omi carried three cells on (the tool's cell count).
 		StartStage(3, "ef003");
 		Player.Drag(ItemLane);
-		Player.Tap("ef003(Clone)", "Ef003OnClick", null);
+		Player.Tap("Button", "OnClick", null);
 		Assert.Equal(Cell("Path61"), OmiMove.from);
 		Assert.Equal(Cell("Path62"), OmiMove.to);
 	}
@@ -231,7 +234,7 @@ public class StageElementTests
 		TestGame.RunUntil(() => Time.timeScale == 0f, "the game paused by the tip");
 		Assert.Equal("Tap the clock to stop the time.", TestGame.Text("TipMsgBox(Clone)", "MsgBox/Label"));
 
-		Player.Tap("ef001(Clone)", "Ef001OnClick", null);
+		Player.Tap("Button", "OnClick", null);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Equal("Well done! Omi is on his way.", TestGame.Text("TipMsgBox(Clone)", "MsgBox/Label"));
 		TestGame.RunUntil(() => TestGame.Shows("Bottom"), "the result box");

@@ -161,7 +161,7 @@ public class StoreTests
 	public void AnOutOfDateFriendRowAsksForTheListAgain()
 	{
 		GameServer.Account account = null;
-		TestGame.LoginAsGuestToMenu(a => { account = a; a.Energy = 2; a.EnergyClock = DateTime.UtcNow; });
+		TestGame.LoginAsGuestToMenu(a => { account = a; a.FbId = "fb-token-bound"; a.Energy = 2; a.EnergyClock = DateTime.UtcNow; });
 		OpenEnergyStore();
 		TestGame.Tap("EnergyStore(Clone)", "RequestFromFriend");
 		Rows("FriendObj(Clone)");
@@ -198,7 +198,7 @@ public class StoreTests
 	public void TooFewDiamondsForEnergyLeadToTheDiamondStoreAndAskingFriendsToTheirList()
 	{
 		GameServer.Account account = null;
-		TestGame.LoginAsGuestToMenu(a => { account = a; a.Energy = 1; a.EnergyClock = DateTime.UtcNow; a.Diamonds = 3; });
+		TestGame.LoginAsGuestToMenu(a => { account = a; a.FbId = "fb-token-bound"; a.Energy = 1; a.EnergyClock = DateTime.UtcNow; a.Diamonds = 3; });
 		OpenEnergyStore();
 		TestGame.Tap("EnergyStore(Clone)", "Buy");
 		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");

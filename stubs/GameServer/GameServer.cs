@@ -1,6 +1,7 @@
 // Stand-in for the game's servers (the login server and the game server): a small HTTP server on
 // 127.0.0.1 (System.Net.HttpListener), run in-process by the player and by tests. It answers every
-// endpoint named in ApiTaskHelper (GameServerApi.cs) and keeps each account in memory (GameServerAccount.cs).
+// endpoint named in ApiTaskHelper (GameServerApi.cs) and keeps each account in memory and in the save folder
+// (GameServerAccount.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,6 +38,7 @@ public partial class GameServer
 		NewestAppVersion = ClientVersion;
 		EnergyRecoverSeconds = 1800;
 		LoadData();
+		LoadAccounts();
 	}
 
 	// Starts listening on 127.0.0.1:port; port 0 picks a free one.
@@ -199,6 +201,7 @@ public partial class GameServer
 					code = 404;
 					answer = Fail("unknown api");
 				}
+				SaveAccounts();
 			}
 			// Non-ASCII escaped as \uXXXX, as the PHP server's json_encode writes it.
 			return JsonConvert.SerializeObject(answer, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeNonAscii });

@@ -1,7 +1,11 @@
-// Stand-in for the game's servers: one player's account as the server keeps it, in memory only.
-// Tests may read and change these fields (GameServer.FindAccount) to set up a case.
+// Stand-in for the game's servers: one player's account as the server keeps it, in memory and in a file in
+// the save folder (Application.persistentDataPath), read when the server starts and written after each answer,
+// so that the next start finds the same accounts. Tests may read and change these fields
+// (GameServer.FindAccount) to set up a case.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
 
 public partial class GameServer
 {
@@ -41,6 +45,35 @@ public partial class GameServer
 	readonly List<Account> m_Accounts = new List<Account>();
 	readonly Dictionary<string, Account> m_ByToken = new Dictionary<string, Account>();
 	int m_DayOffset;
+	string m_strAccountsPath;
+
+	// The accounts and the server's calendar that the file in the save folder holds, each account found again
+	// by its tokens.
+	void LoadAccounts()
+	{
+		m_strAccountsPath = Path.Combine(UnityEngine.Application.persistentDataPath, "GameServerAccounts.json");
+		if (File.Exists(m_strAccountsPath))
+		{
+			JObject saved = JObject.Parse(File.ReadAllText(m_strAccountsPath));
+			m_DayOffset = (int)saved["day_offset"];
+			m_Accounts.AddRange(saved["accounts"].ToObject<List<Account>>());
+		}
+		foreach (Account account in m_Accounts)
+		{
+			foreach (string token in account.Tokens)
+			{
+				m_ByToken[token] = account;
+			}
+		}
+	}
+
+	// Called under m_Lock.
+	void SaveAccounts()
+	{
+		Directory.CreateDirectory(Path.GetDirectoryName(m_strAccountsPath));
+		JObject saved = new JObject { { "day_offset", m_DayOffset }, { "accounts", JArray.FromObject(m_Accounts) } };
+		File.WriteAllText(m_strAccountsPath, saved.ToString());
+	}
 
 	// The account with this token or account name, or null.
 	public Account FindAccount(string tokenOrName)

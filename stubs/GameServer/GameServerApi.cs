@@ -201,7 +201,7 @@ public partial class GameServer
 			}
 		}
 		JArray friends = new JArray();
-		foreach (JObject friend in m_Friends)
+		foreach (JObject friend in FriendsOf(account))
 		{
 			friends.Add(new JObject
 			{
@@ -368,12 +368,18 @@ public partial class GameServer
 
 	//===== game server: friends
 
+	// Friends belong to an account with Facebook bound: none for a guest.
+	List<JObject> FriendsOf(Account account)
+	{
+		return account.FbId != null ? m_Friends : new List<JObject>();
+	}
+
 	// "action" is what the player can do for the friend now (FriendObjScript.FRIEND_STATE):
 	// 0 ask for energy, 1 help (answer their ask), 2 send energy, 3 take the energy they sent, -1 nothing.
 	JObject GetFriends(Account account, Dictionary<string, string> form)
 	{
 		JArray friends = new JArray();
-		foreach (JObject friend in m_Friends)
+		foreach (JObject friend in FriendsOf(account))
 		{
 			JObject entry = (JObject)friend.DeepClone();
 			entry["action"] = account.FriendActions[(int)friend["id"]].ToString();
