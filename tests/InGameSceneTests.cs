@@ -158,7 +158,7 @@ public class InGameSceneTests
 
 		EngineHost.SceneLoader = Player.LoadScene;
 		TestGame.Tap("ResultPopUp(Clone)", "GoToMap");
-		TestGame.RunUntil(() => TestGame.Shows("EnergyController") && !GameObject.Find("Loading").transform.FindChild("Panel").gameObject.activeSelf, "the map");
+		TestGame.RunUntilTheMap();
 		Transform spot = GameObject.Find("MapBG1(Clone)").transform.FindChild("Spot1");
 		Assert.Equal("map_starmap_starmap_star_no", spot.FindChild("Star1").GetComponent<UISprite>().spriteName
 			+ spot.FindChild("Star2").GetComponent<UISprite>().spriteName + spot.FindChild("Star3").GetComponent<UISprite>().spriteName);

@@ -188,7 +188,13 @@ public static class TestGame
 		{
 			setUp(Server.FindAccount(data.m_strFENTATRAToken));
 		}
-		RunUntil(() => Shows("EnergyController") && !GameObject.Find("Loading").transform.FindChild("Panel").gameObject.activeSelf, "the map");
+		RunUntilTheMap();
 		return data;
+	}
+
+	/// <summary>Runs frames until MenuScene's map shows: its counts up, its loading panel gone.</summary>
+	public static void RunUntilTheMap()
+	{
+		RunUntil(() => Shows("EnergyController") && !GameObject.Find("Loading").transform.FindChild("Panel").gameObject.activeSelf, "the map");
 	}
 }
