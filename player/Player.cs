@@ -120,6 +120,7 @@ public static class Player
 	public static bool Execute(string command)
 	{
 		string[] words = command.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+		float seconds;
 		if (words.Length == 0)
 		{
 			return true;
@@ -137,9 +138,9 @@ public static class Player
 			EngineHost.SendToAll("OnApplicationPause", words[0] == "pause");
 			RunFrames(1);
 		}
-		else if (words[0] == "wait" && words.Length > 1)
+		else if (words[0] == "wait" && words.Length > 1 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
 		{
-			RunFrames((int)Math.Ceiling(float.Parse(words[1], CultureInfo.InvariantCulture) / EngineHost.FrameTime));
+			RunFrames((int)Math.Ceiling(seconds / EngineHost.FrameTime));
 		}
 		else if (words[0] == "drag" && words.Length > 1)
 		{

@@ -26,8 +26,12 @@ public class EffectToolController : MonoBehaviour
     {
         var assetPrefab = AssetBundleManager.getAssetBundle(DataManager.GetInstance().m_strAssetsDataPath + "IngameSharePrefabBundle.unity3d");
 
-        AsyncOperation rr1;
-        if (null != assetPrefab)
+        AsyncOperation rr1 = null;
+        if (string.IsNullOrEmpty(tool1Id))
+        {
+            // no tool 1: nothing to load
+        }
+        else if (null != assetPrefab)
         {
             rr1 = assetPrefab.LoadAsync(tool1Id, typeof(GameObject));
         }
@@ -55,8 +59,12 @@ public class EffectToolController : MonoBehaviour
             }
         }
 
-        AsyncOperation rr2;
-        if (null != assetPrefab)
+        AsyncOperation rr2 = null;
+        if (string.IsNullOrEmpty(tool2Id))
+        {
+            // no tool 2: nothing to load
+        }
+        else if (null != assetPrefab)
         {
             rr2 = assetPrefab.LoadAsync(tool2Id, typeof(GameObject));
         }

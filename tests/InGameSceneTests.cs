@@ -165,6 +165,24 @@ public class InGameSceneTests
 	}
 
 	[Fact]
+	public void PassingTheLastStageRevealsTheResultOnceStepByStepWithoutANextStage()
+	{
+		// The game's last stage: the stage list holds stage 1-1 alone.
+		StartStage();
+		m_Data.m_Stages.RemoveRange(1, m_Data.m_Stages.Count - 1);
+		m_Data.m_Stages[0].RemoveRange(1, m_Data.m_Stages[0].Count - 1);
+		Player.Drag(ShortPath);
+		TestGame.RunUntil(() => TestGame.Shows("ResultPopUp(Clone)"), "the result box");
+		float step = GameObject.Find("ResultPopUp(Clone)").GetComponent<ResultPopUpScript>().DeltaTime;
+		int frames = 0;
+		TestGame.RunUntil(() => ++frames > 0 && TestGame.Shows("Bottom"), "the result box's buttons");
+
+		Assert.True(frames * EngineHost.FrameTime >= 13 * step, "all 14 steps, one at a time");
+		Assert.True(TestGame.Shows("ExcellentLight") && !TestGame.Shows("NextButton"));
+		Assert.Equal(3, Account.Evaluations["1-1"]);
+	}
+
+	[Fact]
 	public void TooSlowIsNotAPassAndSavesNothing()
 	{
 		StartStage();

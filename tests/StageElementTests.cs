@@ -231,6 +231,8 @@ public class StageElementTests
 		Player.Drag("Path40", "Path41", "Path42", "Path43", "Path44", "Path45", "Path46", "Path47");
 		Assert.True(Element("Bridge").activeSelf);
 		Assert.Equal("Draw on to the flag and let go.", TestGame.Text("TipMsgBox(Clone)", "MsgBox/Label"));
+		TestGame.Play(1.2f);
+		Assert.Equal("Draw on to the flag and let go.", TestGame.Text("TipMsgBox(Clone)", "MsgBox/Label"));
 		TestGame.RunUntil(() => Time.timeScale == 0f, "the game paused by the tip");
 		Assert.Equal("Tap the clock to stop the time.", TestGame.Text("TipMsgBox(Clone)", "MsgBox/Label"));
 

@@ -829,7 +829,7 @@ public class LoginScript : ApiHandlerScene {
                 sb.Append("\n");
             }
 
-            LoadingProgress(0.5f + (float)idx / (float)m_ZipFiles.Count);
+            LoadingProgress(0.5f + (float)idx / (m_ZipFiles.Count * 2.0f));
 
             yield return null;
             idx++;
@@ -848,7 +848,7 @@ public class LoginScript : ApiHandlerScene {
                 string fileName = System.IO.Path.GetFileName(fileEntries[i]);
                 if (!string.IsNullOrEmpty(fileName) && fileName.IndexOf("Map") == 0)
                 {
-                    string strNum = fileName.Substring(3,1);
+                    string strNum = System.Text.RegularExpressions.Regex.Match(fileName, "^Map(\\d+)").Groups[1].Value;
                     int iNum = 1;
                     int.TryParse(strNum, out iNum);
                     

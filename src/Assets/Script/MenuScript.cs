@@ -242,7 +242,7 @@ public class MenuScript : ApiHandlerScene {
                             DataManager.GetInstance().m_strRedirectURL, DataManager.GetInstance().m_strRedirectPort, DataManager.GetInstance().m_strFENTATRAToken);
     }
     private void onBigMapInfoDone(ApiTaskHelper.APISTATE eApiStatus, string strResult) {
-        System.Object oResult = 0;
+        System.Object oResult = null;
         if(ApiTaskHelper.APISTATE.API_STATE_SUCCESS.Equals(eApiStatus)) {
             JsonData jsonAPIResult = JsonMapper.ToObject<JsonData>(strResult);
             if(jsonAPIResult != null) {

@@ -123,6 +123,7 @@ public class EnergyStoreScript : ApiHandlerScene
 					ResetEnergy( DataManager.GetInstance().m_UserData.m_iEnergyCount );
 					ShowLoading( false );
 					m_eActionState = ACTION_STATE.ACTION_RECOVER_ENERGY_SHOW;
+					m_bStartCountDown = false;
 					string msg = Localization.Get( "MsgBoxRecoverEnergy" );
 					msg = string.Format(msg, DataManager.GetInstance().m_UserData.m_iFullEnergyDiamondNeed);
 					PopUpBoxHandler.OpenPopUpDecisionBox( true, this.gameObject, msg , this );
@@ -430,6 +431,7 @@ public class EnergyStoreScript : ApiHandlerScene
 
 	public override void PopUpBoxRightButtonCallback()
 	{
+		m_bStartCountDown = true;
 		if( ACTION_STATE.ACTION_GET_ENERGY_NEED.Equals( m_eActionState ) == true )
 		{
 			Destroy( this.gameObject );

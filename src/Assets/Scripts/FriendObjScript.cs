@@ -77,7 +77,7 @@ public class FriendObjScript : MonoBehaviour
 			if( num.Length % 2 == 1 )
 				number = -( (num.Length - 1) / 2 ) * interval;
 			else
-				number = -( num.Length / 2 ) * interval;
+				number = -( num.Length - 1 ) / 2f * interval;
 
 			for( int i=0 ; i<num.Length ; i++ )
 			{

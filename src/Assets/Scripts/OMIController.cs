@@ -333,6 +333,7 @@ public class OMIController : MonoBehaviour {
 
 			m_MeshRenderer.enabled = false;
 		}
+		CancelInvoke("ChangeOutfitBack");
 		Invoke("ChangeOutfitBack", time);
 	}
 

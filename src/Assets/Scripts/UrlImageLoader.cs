@@ -19,6 +19,11 @@ public class UrlImageLoader : MonoBehaviour
 
 	public void ImageLoad(string fbUserId, int w, int h)
 	{
+		m_strQuery = null;
+		if (ImageTexture != null)
+		{
+			ImageTexture.mainTexture = null;
+		}
 		if (string.IsNullOrEmpty(fbUserId))
 		{
 			return;

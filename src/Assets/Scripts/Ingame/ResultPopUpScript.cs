@@ -199,6 +199,9 @@ public class ResultPopUpScript : ApiHandlerScene
 		if (showNext == false)
 		{			
 			NextButton.SetActive(false);
+		}
+		if (pass == false)
+		{
 			ShowObject();
 			ShowLoading(false);
 		}

@@ -128,7 +128,10 @@ public class TriggerScript : MonoBehaviour {
 							
 						if((BumpIntoDatas[i].Type)==2) {
 							// play the animation
-							TweenTransform tw=BumpIntoDatas[i].GameObj.AddComponent<TweenTransform>();
+							TweenTransform tw=BumpIntoDatas[i].GameObj.GetComponent<TweenTransform>();
+							if(tw==null) {
+								tw=BumpIntoDatas[i].GameObj.AddComponent<TweenTransform>();
+							}
 							tw.from=BumpIntoDatas[i].GameObj.transform;
 							tw.to=BumpIntoDatas[i].Position;
 							tw.ignoreTimeScale=false;

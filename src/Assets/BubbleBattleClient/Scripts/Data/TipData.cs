@@ -191,7 +191,7 @@ public class TipData
 			if(dictionary.Contains("timeDelayNextState") && jsonData["timeDelayNextState"].IsDouble)                      
 			{
 				double delay = (double)jsonData["timeDelayNextState"];
-				m_fTimeDelayNextState = (int)delay;
+				m_fTimeDelayNextState = (float)delay;
 			}
 			
 			if(dictionary.Contains("Pause") && jsonData["Pause"].IsBoolean)
