@@ -74,6 +74,7 @@ public class TimeController : MonoBehaviour {
 		}
 		
 		m_bIsRunning=false;
+		this.CancelInvoke("TimeResume");
 		this.Invoke("TimeResume",time);
 	}
 	
