@@ -112,11 +112,11 @@ public class DataManager
             "State1-20"
         };
         m_iStateIdx = 0;
-        m_bHaveSendLogin = PlayerPrefs.GetInt("HaveSendLogin", 0) == 0 ? false : true;
+        m_bHaveSendLogin = PlayerPrefs.GetInt("HaveSendLogin", 0) != 0;
         m_UserData = new UserData();
-        string text = PlayerPrefs.GetString("LocaleLanguage", string.Empty);
+        string localeLanguage = PlayerPrefs.GetString("LocaleLanguage", string.Empty);
         Device.Init();
-        if (string.IsNullOrEmpty(text))
+        if (string.IsNullOrEmpty(localeLanguage))
         {
             m_UserData.m_eLanguage = Device.GetDeviceLanguage();
             if (Native.Language.Chinese_S.Equals(m_UserData.m_eLanguage))
@@ -138,15 +138,15 @@ public class DataManager
         }
         else
         {
-            if ("SimplifiedChinese".Equals(text))
+            if ("SimplifiedChinese".Equals(localeLanguage))
             {
                 m_UserData.m_eLanguage = Native.Language.Chinese_S;
             }
-            else if ("TraditionalChinese".Equals(text))
+            else if ("TraditionalChinese".Equals(localeLanguage))
             {
                 m_UserData.m_eLanguage = Native.Language.Chinese_T;
             }
-            else if ("Japanese".Equals(text))
+            else if ("Japanese".Equals(localeLanguage))
             {
                 m_UserData.m_eLanguage = Native.Language.Japanese;
             }
@@ -154,7 +154,7 @@ public class DataManager
             {
                 m_UserData.m_eLanguage = Native.Language.English;
             }
-            Localization.language = text;
+            Localization.language = localeLanguage;
         }
         m_strLanguage = Localization.Get("Language");
         m_Stages = new List<List<StageData>>();
@@ -168,18 +168,18 @@ public class DataManager
         m_lDownloadAssetsInfo = new Dictionary<string, string>();
         if (File.Exists(m_strAssetsDataPath + "DownloadAssetsMapper.txt"))
         {
-            string[] array = File.ReadAllLines(m_strAssetsDataPath + "DownloadAssetsMapper.txt");
-            for (int i = 0; i < array.Length; i++)
+            string[] lines = File.ReadAllLines(m_strAssetsDataPath + "DownloadAssetsMapper.txt");
+            for (int i = 0; i < lines.Length; i++)
             {
-                string[] array2 = array[i].Split(' ');
-                if (array2.Length > 1 && m_strVersion.Equals(array2[1]))
+                string[] urlAndVersion = lines[i].Split(' ');
+                if (urlAndVersion.Length > 1 && m_strVersion.Equals(urlAndVersion[1]))
                 {
-                    m_lDownloadAssetsInfo.Add(array2[0], array2[1]);
+                    m_lDownloadAssetsInfo.Add(urlAndVersion[0], urlAndVersion[1]);
                 }
             }
         }
-        m_bMusicOn = ((PlayerPrefs.GetInt("MusicOn", 1) != 1) ? false : true);
-        m_bSoundOn = ((PlayerPrefs.GetInt("SoundOn", 1) != 1) ? false : true);
+        m_bMusicOn = PlayerPrefs.GetInt("MusicOn", 1) == 1;
+        m_bSoundOn = PlayerPrefs.GetInt("SoundOn", 1) == 1;
         m_iContinueLoginDays = -1;
         m_fMenuOffset = -1f;
         if (Application.platform == RuntimePlatform.Android)
@@ -209,21 +209,21 @@ public class DataManager
 
     public static bool CheckVersion(string currentVersion, string updateVersion)
     {
-        string[] array = currentVersion.Split('.');
-        string[] array2 = updateVersion.Split('.');
-        if (array.Length == array2.Length)
+        string[] currentParts = currentVersion.Split('.');
+        string[] updateParts = updateVersion.Split('.');
+        if (currentParts.Length == updateParts.Length)
         {
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < currentParts.Length; i++)
             {
-                int result = 0;
-                int result2 = 0;
-                if (int.TryParse(array[i], out result) && int.TryParse(array2[i], out result2))
+                int iCurrent = 0;
+                int iUpdate = 0;
+                if (int.TryParse(currentParts[i], out iCurrent) && int.TryParse(updateParts[i], out iUpdate))
                 {
-                    if (result2 > result)
+                    if (iUpdate > iCurrent)
                     {
                         return true;
                     }
-                    if (result2 < result)
+                    if (iUpdate < iCurrent)
                     {
                         return false;
                     }
@@ -332,8 +332,7 @@ public class DataManager
                             }
                             if (dictionary.Contains("first_login") && jsonData["first_login"].IsInt)
                             {
-                                int num = (int)jsonData["first_login"];
-                                m_UserData.m_bFirstLogin = num == 1;
+                                m_UserData.m_bFirstLogin = (int)jsonData["first_login"] == 1;
                             }
                         }
                         else
@@ -463,34 +462,34 @@ public class DataManager
                         {
                             if (dictionary.Contains("user") && jsonData["user"].IsObject)
                             {
-                                IDictionary dictionary2 = jsonData["user"];
-                                if (dictionary2 != null)
+                                IDictionary userDict = jsonData["user"];
+                                if (userDict != null)
                                 {
-                                    if (dictionary2.Contains("user_id") && jsonData["user"]["user_id"].IsInt)
+                                    if (userDict.Contains("user_id") && jsonData["user"]["user_id"].IsInt)
                                     {
                                         m_UserData.m_iUserId = (int)jsonData["user"]["user_id"];
                                     }
-                                    if (dictionary2.Contains("energy") && jsonData["user"]["energy"].IsInt)
+                                    if (userDict.Contains("energy") && jsonData["user"]["energy"].IsInt)
                                     {
                                         m_UserData.m_iEnergyCount = (int)jsonData["user"]["energy"];
                                     }
-                                    if (dictionary2.Contains("balance") && jsonData["user"]["balance"].IsInt)
+                                    if (userDict.Contains("balance") && jsonData["user"]["balance"].IsInt)
                                     {
                                         m_UserData.m_iGoldCount = (int)jsonData["user"]["balance"];
                                     }
-                                    if (dictionary2.Contains("diamond") && jsonData["user"]["diamond"].IsInt)
+                                    if (userDict.Contains("diamond") && jsonData["user"]["diamond"].IsInt)
                                     {
                                         m_UserData.m_iDiamondCount = (int)jsonData["user"]["diamond"];
                                     }
-                                    if (dictionary2.Contains("cur_stage") && jsonData["user"]["cur_stage"].IsInt)
+                                    if (userDict.Contains("cur_stage") && jsonData["user"]["cur_stage"].IsInt)
                                     {
                                         m_UserData.m_iCurStage = (int)jsonData["user"]["cur_stage"];
                                     }
-                                    if (dictionary2.Contains("cur_area") && jsonData["user"]["cur_area"].IsInt)
+                                    if (userDict.Contains("cur_area") && jsonData["user"]["cur_area"].IsInt)
                                     {
                                         m_UserData.m_iCurArea = (int)jsonData["user"]["cur_area"];
                                     }
-                                    if (dictionary2.Contains("full_energy_diamond_need") &&
+                                    if (userDict.Contains("full_energy_diamond_need") &&
                                         jsonData["user"]["full_energy_diamond_need"].IsInt)
                                     {
                                         m_UserData.m_iFullEnergyDiamondNeed =
@@ -504,25 +503,25 @@ public class DataManager
                                 {
                                     if (jsonData["stages"][i].IsObject)
                                     {
-                                        IDictionary dictionary3 = jsonData["stages"][i];
-                                        int num = 0;
-                                        int num2 = 0;
+                                        IDictionary stageDict = jsonData["stages"][i];
+                                        int iArea = 0;
+                                        int iStage = 0;
                                         int iEvaluate = 0;
-                                        if (dictionary3.Contains("area") && jsonData["stages"][i]["area"].IsInt)
+                                        if (stageDict.Contains("area") && jsonData["stages"][i]["area"].IsInt)
                                         {
-                                            num = (int)jsonData["stages"][i]["area"];
+                                            iArea = (int)jsonData["stages"][i]["area"];
                                         }
-                                        if (dictionary3.Contains("stage") && jsonData["stages"][i]["stage"].IsInt)
+                                        if (stageDict.Contains("stage") && jsonData["stages"][i]["stage"].IsInt)
                                         {
-                                            num2 = (int)jsonData["stages"][i]["stage"];
+                                            iStage = (int)jsonData["stages"][i]["stage"];
                                         }
-                                        if (dictionary3.Contains("evalue") && jsonData["stages"][i]["evalue"].IsInt)
+                                        if (stageDict.Contains("evalue") && jsonData["stages"][i]["evalue"].IsInt)
                                         {
                                             iEvaluate = (int)jsonData["stages"][i]["evalue"];
                                         }
-                                        if (num > 0 && num <= m_Stages.Count && num2 > 0 && num2 <= m_Stages[num - 1].Count)
+                                        if (iArea > 0 && iArea <= m_Stages.Count && iStage > 0 && iStage <= m_Stages[iArea - 1].Count)
                                         {
-                                            m_Stages[num - 1][num2 - 1].m_iEvaluate = iEvaluate;
+                                            m_Stages[iArea - 1][iStage - 1].m_iEvaluate = iEvaluate;
                                         }
                                     }
                                 }
@@ -598,30 +597,30 @@ public class DataManager
                         {
                             if (dictionary.Contains("user") && jsonData["user"].IsObject)
                             {
-                                IDictionary dictionary2 = jsonData["user"];
-                                if (dictionary2 != null)
+                                IDictionary userDict = jsonData["user"];
+                                if (userDict != null)
                                 {
-                                    if (dictionary2.Contains("user_id") && jsonData["user"]["user_id"].IsInt)
+                                    if (userDict.Contains("user_id") && jsonData["user"]["user_id"].IsInt)
                                     {
                                         m_UserData.m_iUserId = (int)jsonData["user"]["user_id"];
                                     }
-                                    if (dictionary2.Contains("energy") && jsonData["user"]["energy"].IsInt)
+                                    if (userDict.Contains("energy") && jsonData["user"]["energy"].IsInt)
                                     {
                                         m_UserData.m_iEnergyCount = (int)jsonData["user"]["energy"];
                                     }
-                                    if (dictionary2.Contains("balance") && jsonData["user"]["balance"].IsInt)
+                                    if (userDict.Contains("balance") && jsonData["user"]["balance"].IsInt)
                                     {
                                         m_UserData.m_iGoldCount = (int)jsonData["user"]["balance"];
                                     }
-                                    if (dictionary2.Contains("diamond") && jsonData["user"]["diamond"].IsInt)
+                                    if (userDict.Contains("diamond") && jsonData["user"]["diamond"].IsInt)
                                     {
                                         m_UserData.m_iDiamondCount = (int)jsonData["user"]["diamond"];
                                     }
-                                    if (dictionary2.Contains("cur_stage") && jsonData["user"]["cur_stage"].IsInt)
+                                    if (userDict.Contains("cur_stage") && jsonData["user"]["cur_stage"].IsInt)
                                     {
                                         m_UserData.m_iCurStage = (int)jsonData["user"]["cur_stage"];
                                     }
-                                    if (dictionary2.Contains("full_energy_diamond_need") &&
+                                    if (userDict.Contains("full_energy_diamond_need") &&
                                         jsonData["user"]["full_energy_diamond_need"].IsInt)
                                     {
                                         m_UserData.m_iFullEnergyDiamondNeed =
@@ -892,18 +891,18 @@ public class DataManager
                 JsonData jsonData = JsonMapper.ToObject(strResult);
                 if (jsonData != null && jsonData.IsObject)
                 {
-                    string text = string.Empty;
-                    string empty = string.Empty;
+                    string url = string.Empty;
+                    string filePath = string.Empty;
                     IDictionary dictionary = jsonData;
                     if (dictionary.Contains("url") && jsonData["url"].IsString)
                     {
-                        text = jsonData["url"].ToString();
+                        url = jsonData["url"].ToString();
                     }
                     if (dictionary.Contains("filePath") && jsonData["filePath"].IsString)
                     {
-                        empty = jsonData["filePath"].ToString();
+                        filePath = jsonData["filePath"].ToString();
                     }
-                    if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(empty))
+                    if (string.IsNullOrEmpty(url) || string.IsNullOrEmpty(filePath))
                     {
                         return ApiTaskHelper.APISTATE.API_STATE_ERROR;
                     }
@@ -1190,8 +1189,7 @@ public class DataManager
                     {
                         if (dictionary.Contains("first_login") && jsonData["first_login"].IsInt)
                         {
-                            int num = (int)jsonData["first_login"];
-                            m_UserData.m_bFirstLogin = num == 1;
+                            m_UserData.m_bFirstLogin = (int)jsonData["first_login"] == 1;
                         }
                     }
                     else
