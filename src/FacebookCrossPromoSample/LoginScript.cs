@@ -150,7 +150,7 @@ public class LoginScript : ApiHandlerScene {
 
         if (m_MsgQueue != null && m_MsgQueue.Count > 0)
         {
-            ApiHandlerScene.MessageData msgData = (ApiHandlerScene.MessageData)(m_MsgQueue.Dequeue());
+            ApiHandlerScene.MessageData msgData = m_MsgQueue.Dequeue();
             HandleApiUnSuccessState(ref msgData);
 
             if (ApiTaskHelper.APISTATE.API_STATE_SUCCESS.Equals(msgData.eApiState))

@@ -257,7 +257,7 @@ public class MenuScript : ApiHandlerScene {
                                         if(jsonUser != null) {
                                             if(jsonUser.Contains("timeleft_to_add_energy")) {
                                                 if(jsonAPIResult["user"]["timeleft_to_add_energy"].IsInt) {
-                                                    oResult = (System.Object)((int)jsonAPIResult["user"]["timeleft_to_add_energy"]);
+                                                    oResult = (int)jsonAPIResult["user"]["timeleft_to_add_energy"];
                                                 }
                                             }
                                         }

@@ -86,7 +86,7 @@ public class PopUpBoxHandler
 
     private static void OpenPopUpBox(PopUpType type, GameObject parent, string message, IPopUpBoxCallback calFunc)
     {
-        GameObject popUpBoxObj = (GameObject)NGUITools.AddChild(parent, (GameObject)Resources.Load("PopUpBox", typeof(GameObject)));
+        GameObject popUpBoxObj = NGUITools.AddChild(parent, (GameObject)Resources.Load("PopUpBox", typeof(GameObject)));
        
         if(popUpBoxObj == null)
         {

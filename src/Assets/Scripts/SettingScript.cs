@@ -279,7 +279,7 @@ public class SettingScript : ApiHandlerScene
 
         if (rr != null)
         {
-            GameObject box = (GameObject)NGUITools.AddChild(gameObject, (GameObject)rr.asset);
+            GameObject box = NGUITools.AddChild(gameObject, (GameObject)rr.asset);
             if (box != null)
             {
                 BigPopUpBoxScript script = box.GetComponent<BigPopUpBoxScript>();
