@@ -21,7 +21,7 @@ public class EnemyScript : MonoBehaviour
     private PathController PathController;
     private TweenPosition m_TweenPosition;
     private int m_iRouteIdx;
-    private Vector3[] WorldPosition;
+    private Vector3[] LocalPosition;
     private float[] Duration;
     private BoxCollider m_BoxCollider;
     private Vector3 m_LastPosition;
@@ -48,7 +48,7 @@ public class EnemyScript : MonoBehaviour
 
     private void InitialDone()
     {
-        WorldPosition = new Vector3[Routes.Length];
+        LocalPosition = new Vector3[Routes.Length];
         Duration = new float[Routes.Length];
         for (int i = 0; i < Routes.Length; i++)
         {
@@ -66,30 +66,30 @@ public class EnemyScript : MonoBehaviour
             if (PathController.OMIBrickScript.ContainsKey(key))
             {
                 BrickScript mBrickScript = PathController.OMIBrickScript[key];
-                WorldPosition[i] = mBrickScript.GetLocalPosition();
+                LocalPosition[i] = mBrickScript.GetLocalPosition();
             }
             if (i > 0)
             {
-                Duration[i - 1] = Vector3.Distance(WorldPosition[i], WorldPosition[i - 1]) / BrickScript.fUnitLength * Speed;
+                Duration[i - 1] = Vector3.Distance(LocalPosition[i], LocalPosition[i - 1]) / BrickScript.fUnitLength * Speed;
             }
         }
         if (Routes.Length > 1)
         {
-            Duration[Routes.Length - 1] = Vector3.Distance(WorldPosition[0], WorldPosition[Routes.Length - 1]) / BrickScript.fUnitLength * Speed;
+            Duration[Routes.Length - 1] = Vector3.Distance(LocalPosition[0], LocalPosition[Routes.Length - 1]) / BrickScript.fUnitLength * Speed;
         }
-        if (WorldPosition.Length > 0)
+        if (LocalPosition.Length > 0)
         {
             //初始化
-            gameObject.transform.localPosition = WorldPosition[m_iRouteIdx];
-            m_TweenPosition.from = WorldPosition[m_iRouteIdx];
+            gameObject.transform.localPosition = LocalPosition[m_iRouteIdx];
+            m_TweenPosition.from = LocalPosition[m_iRouteIdx];
             m_TweenPosition.delay = Routes[m_iRouteIdx].WaitTime;
-            if (m_iRouteIdx + 1 < WorldPosition.Length)
+            if (m_iRouteIdx + 1 < LocalPosition.Length)
             {
-                m_TweenPosition.to = WorldPosition[m_iRouteIdx + 1];
+                m_TweenPosition.to = LocalPosition[m_iRouteIdx + 1];
             }
             else
             {
-                m_TweenPosition.to = WorldPosition[0];
+                m_TweenPosition.to = LocalPosition[0];
             }
             m_TweenPosition.duration = Duration[m_iRouteIdx];
 
@@ -108,12 +108,12 @@ public class EnemyScript : MonoBehaviour
 
     public void NextAnim()
     {
-        m_TweenPosition.from = WorldPosition[m_iRouteIdx];
+        m_TweenPosition.from = LocalPosition[m_iRouteIdx];
         m_TweenPosition.delay = Routes[m_iRouteIdx].WaitTime;
-        if (m_iRouteIdx + 1 < WorldPosition.Length)
-            m_TweenPosition.to = WorldPosition[m_iRouteIdx + 1];
+        if (m_iRouteIdx + 1 < LocalPosition.Length)
+            m_TweenPosition.to = LocalPosition[m_iRouteIdx + 1];
         else
-            m_TweenPosition.to = WorldPosition[0];
+            m_TweenPosition.to = LocalPosition[0];
         m_TweenPosition.duration = Duration[m_iRouteIdx];
 
         float dx = m_TweenPosition.to.x - m_TweenPosition.from.x;
@@ -184,7 +184,7 @@ public class EnemyScript : MonoBehaviour
     {
         m_TweenPosition.enabled = true;
         m_iRouteIdx++;
-        if (m_iRouteIdx >= WorldPosition.Length)
+        if (m_iRouteIdx >= LocalPosition.Length)
         {
             m_iRouteIdx = 0;
             m_iWalkPathCount++;

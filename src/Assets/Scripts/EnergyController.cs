@@ -242,8 +242,8 @@ public class EnergyController : ApiHandlerScene {
 
 	public void GoToEnergyStore()
 	{
-		GameObject PopUpStore = GameObject.FindGameObjectWithTag("EnergyStore");
-		if( PopUpStore == null )
+		GameObject EnergyStore = GameObject.FindGameObjectWithTag("EnergyStore");
+		if( EnergyStore == null )
 		{
 			LoadingProgress(0.5f);
 			StartCoroutine(OpenEnergyStore());

@@ -46,17 +46,17 @@ public class StageNameScript : MonoBehaviour {
 			
 		}
 		
-		int iStageSquare=idx/10;
+		int iStageTens=idx/10;
 		int iStageDigit=idx%10;
 		float fStageDistance=0;
 		
-		if(iStageSquare>0) {
+		if(iStageTens>0) {
 			GameObject newStageNumber=NGUITools.AddChild(this.gameObject,Number);
 			
 			if(newStageNumber!=null) {
 				UISprite sp=newStageNumber.GetComponent<UISprite>();
 				if(sp!=null) {
-					sp.spriteName=SpritePrefix+iStageSquare;
+					sp.spriteName=SpritePrefix+iStageTens;
 					sp.enabled=true;
 				}
 				
