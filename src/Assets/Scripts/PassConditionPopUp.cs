@@ -455,7 +455,7 @@ public class PassConditionPopUp : ApiHandlerScene, ITipCallback
 				}
 				
 				if (m_TipState.Count > 0 && m_iTipStateIdx < m_TipState.Count &&
-				    m_TipState[m_iTipStateIdx].m_iTipHandNextState == 2)
+				    m_TipState[m_iTipStateIdx].m_iTipHandNextState == TipMsgBoxScript.TIPHAND_WAIT_TAP)
 				{
 					UIButton btn = script.CancelButton.GetComponent<UIButton>();
 					if (btn != null)

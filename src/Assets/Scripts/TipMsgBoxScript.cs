@@ -26,7 +26,7 @@ public class TipMsgBoxScript : MonoBehaviour
 	//由GameController自己處理下一步的步驟
 	private static readonly string[] CONTROLLER_NEXT = { "Move", "TimeStop", "TriggerEnter", "GamePass", "GameOver" };
 	//提示手等玩家點選，由呼叫者處理下一步 (PassConditionPopUp點選道具)
-	private const int TIPHAND_WAIT_TAP = 2;
+	public const int TIPHAND_WAIT_TAP = 2;
 
 	void Awake()
 	{
