@@ -25,7 +25,7 @@ public class LoginSceneTests
 		TestGame.RunUntil(() => TestGame.Shows("LoginUI"), "login UI");
 		Assert.True(File.Exists(data.m_strAssetsDataPath + "TipStages.txt"));
 		Assert.False(File.Exists(data.m_strAssetsDataPath + "Assets1.zip"));
-		Assert.Equal(TestGame.Server.Url + "assets/Assets1.zip 1.0.0.1", File.ReadAllText(data.m_strAssetsDataPath + "DownloadAssetsMapper.txt"));
+		Assert.Equal(TestGame.Server.Url + GameServer.AssetsZipPath + " " + GameServer.ClientVersion, File.ReadAllText(data.m_strAssetsDataPath + "DownloadAssetsMapper.txt"));
 		Assert.False(TestGame.Shows("Start"));
 	}
 

@@ -57,7 +57,7 @@ public class ServerAnswerTests
 
 		m_Data.m_UserData.m_iEnergyCount = -1;
 		Assert.Equal(APISTATE.API_STATE_SUCCESS, Post("get_user_info.php", m_Data.onUserInfoDone));
-		Assert.Equal(5, m_Data.m_UserData.m_iEnergyCount);
+		Assert.Equal(GameServer.MaxEnergy, m_Data.m_UserData.m_iEnergyCount);
 	}
 
 	[Fact]
@@ -101,8 +101,7 @@ public class ServerAnswerTests
 		Assert.True(m_Data.m_UserData.m_iDiamondCount < 15);
 		Assert.Equal(APISTATE.API_STATE_SUCCESS, Post("buy_diamond.php", m_Data.onBuyDiamondDone,
 			"sku", "diamond_s", "store", "google", "receipt_data", "receipt-1", "transaction_id", "t-1", "platform", "android"));
-		int diamonds = m_Data.m_UserData.m_iDiamondCount;
-		Assert.Equal(account.Diamonds, diamonds);
+		Assert.Equal(account.Diamonds, m_Data.m_UserData.m_iDiamondCount);
 		Assert.Equal(APISTATE.API_STATE_SUCCESS, Post("send_energy.php", m_Data.onFriendActionDone, "from_type", "0", "to_id", "103"));
 
 		Assert.Equal(APISTATE.API_STATE_SUCCESS, Post("minus_energy.php", m_Data.onMinusEnergyDone));

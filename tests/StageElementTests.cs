@@ -17,7 +17,7 @@ public class StageElementTests
 
 	DataManager m_Data;
 
-	// Stage <stage> of area 1 with the tools the condition box brings; scene loads are only noted.
+	// Stage <stage> of area 1 with the tools the condition box brings; scene loads are ignored.
 	void StartStage(int stage, params string[] tools)
 	{
 		EngineHost.SceneLoader = name => { };

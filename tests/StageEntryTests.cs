@@ -18,7 +18,6 @@ public class StageEntryTests
 	// A guest on the map taps stage 1-1 (its tips already seen unless asked), the box ready.
 	static DataManager OpenStage1(Action<GameServer.Account> setUp = null, bool tipsSeen = true)
 	{
-		GameServer server = TestGame.Server;
 		PlayerPrefs.SetInt("TipPassPopUpState1-1", tipsSeen ? 1 : 0);
 		DataManager data = TestGame.LoginAsGuestToMenu(setUp);
 		TapStage1();

@@ -189,7 +189,7 @@ public class StoreTests
 		Assert.Equal(string.Format(Localization.Get("MsgBoxRecoverEnergy"), 6), Message());
 		TestGame.Tap("PopUpBox(Clone)", "LeftButtonOnClick");
 		TestGame.RunUntil(() => !TestGame.Shows("EnergyStore(Clone)") && Loaded(), "bought");
-		Assert.Equal(new[] { 5, 14 }, new[] { account.Energy, account.Diamonds });
+		Assert.Equal(new[] { GameServer.MaxEnergy, 14 }, new[] { account.Energy, account.Diamonds });
 		Assert.Equal("000014", Count("DiamondController"));
 		Assert.Equal("Full", TestGame.Text("EnergyController", "TimeLabel"));
 	}

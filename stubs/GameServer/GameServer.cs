@@ -1,7 +1,7 @@
 // Stand-in for the game's servers (the login server and the game server): a small HTTP server on
 // 127.0.0.1 (System.Net.HttpListener), run in-process by the player and by tests. It answers every
-// endpoint named in ApiTaskHelper (GameServerApi.cs) and keeps each account in memory and in the save folder
-// (GameServerAccount.cs).
+// endpoint named in ApiTaskHelper that the game calls (GameServerApi.cs) and keeps each account in memory
+// and in the save folder (GameServerAccount.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;

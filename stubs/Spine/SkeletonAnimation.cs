@@ -1,5 +1,5 @@
 // Stand-in for spine-unity's SkeletonAnimation (a skeleton animation renderer): keeps and prints the
-// animation it is given; Reset starts that animation over, as the renderer's Reset does.
+// animation it is given; Reset has nothing to start over, as nothing is drawn.
 using UnityEngine;
 
 public class SkeletonAnimation : MonoBehaviour

@@ -104,8 +104,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				Vector3 scale = transform.lossyScale;
-				Vector3 size = Vector3.Scale(m_Size, scale);
+				Vector3 size = Vector3.Scale(m_Size, transform.lossyScale);
 				return new Bounds(transform.TransformPoint(m_Center), new Vector3(Math.Abs(size.x), Math.Abs(size.y), Math.Abs(size.z)));
 			}
 		}

@@ -19,8 +19,9 @@ namespace UnityEngine
 	{
 		public const float FrameTime = 1f / 30f;
 
-		// Called with the scene name by Application.LoadLevel/LoadLevelAsync after the old scene's objects
-		// (but those kept by DontDestroyOnLoad) are destroyed: makes the new scene's objects.
+		// Called with the scene name that Application.LoadLevel/LoadLevelAsync asked for, at the end of that
+		// frame, after the old scene's objects (but those kept by DontDestroyOnLoad) are destroyed: makes the
+		// new scene's objects.
 		public static Action<string> SceneLoader;
 
 		// Set by Application.Quit.
