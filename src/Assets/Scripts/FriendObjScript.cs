@@ -74,10 +74,7 @@ public class FriendObjScript : MonoBehaviour
 			if( sprite != null )
 				interval = sprite.width * 3f / 4f;
 
-			if( num.Length % 2 == 1 )
-				number = -( (num.Length - 1) / 2 ) * interval;
-			else
-				number = -( num.Length - 1 ) / 2f * interval;
+			number = -( num.Length - 1 ) / 2f * interval;
 
 			for( int i=0 ; i<num.Length ; i++ )
 			{
